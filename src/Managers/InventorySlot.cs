@@ -1,0 +1,19 @@
+using UnityEngine;
+using _ValsaDex.Scripts.Factory;
+using _ValsaDex.Scripts.Save;
+using _ValsaDex.Scripts.Scriptable.Components;
+using _ValsaDex.Scripts.UI.Util;
+using _ValsaDex.Scripts.Utility;
+using _ValsaDex.Scripts.Event;
+
+namespace _ValsaDex.Scripts.Managers
+{
+    /// <summary>
+    /// A value type, so changing a copy's count leaves the stored slot unchanged.
+    /// </summary>
+    public struct InventorySlot
+    {
+        public Item item;
+        public int  number;
+    }
+}
