@@ -76,7 +76,7 @@ namespace _ValsaDex.Scripts.Ability
             // ReferenceEquals skips Unity's overloaded null check, so this only tests whether Init
             // was ever called.
             if (!ReferenceEquals(UnitSelf, null))
-                UnitSelf.AbilityManager.TrackAbility(this, enable: false);
+                UnitSelf.AbilityManager.TrackAbility(this, toAdd: false);
         }
 
         private void OnTriggerEnter2D(Collider2D col)
@@ -163,7 +163,7 @@ namespace _ValsaDex.Scripts.Ability
 
         public void Reset(ref Damage damage)
         {
-            UnitSelf.AbilityManager.TrackAbility(this, enable: true);
+            UnitSelf.AbilityManager.TrackAbility(this, toAdd: true);
 
             _spriteRenderer.enabled = UnitSelf.AbilityManager.Show;
             var color = _spriteRenderer.color;

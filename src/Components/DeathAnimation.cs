@@ -124,7 +124,7 @@ namespace _ValsaDex.Scripts.Components
 				// reference is cleared and the pick-up phase begins.
 				if(Vector2.Distance(_myTransform.position, setDirectionToObject) <= 0.1f)
 				{
-					_enemyManager.OnDeath(_deadUnit);
+					_enemyManager.OnDeath(_deadUnit, false);
                     _deadUnit = null;
                     _runPickUpAnimation = true;
 				}

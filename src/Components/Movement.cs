@@ -1,6 +1,5 @@
 using System;
 using _ValsaDex.Scripts.Ability;
-using _ValsaDex.Scripts.AI;
 using _ValsaDex.Scripts.Flock;
 using _ValsaDex.Scripts.Managers;
 using _ValsaDex.Scripts.Stats;

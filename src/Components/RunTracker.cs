@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
-using _ValsaDex.Scripts.Data;
 using _ValsaDex.Scripts.Scriptable;
 using _ValsaDex.Scripts.Scriptable.Components;
 using Unity.Services.Analytics;

@@ -1,4 +1,3 @@
-using _ValsaDex.Scripts.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 using _ValsaDex.Scripts.Interfaces;

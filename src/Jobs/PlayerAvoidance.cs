@@ -1,4 +1,3 @@
-using _ValsaDex.Scripts.Enemy;
 using _ValsaDex.Scripts.Managers;
 using Unity.Burst;
 using Unity.Collections;

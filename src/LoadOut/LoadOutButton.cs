@@ -116,7 +116,7 @@ namespace _ValsaDex.Scripts.LoadOut
                     break;
                 }
 
-                if (currentClass == (int)StartingClasses.none)
+                if (currentClass == (int)StartingClasses.None)
                 {
                     continue;
                 }

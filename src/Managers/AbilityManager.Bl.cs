@@ -6,7 +6,6 @@ using _ValsaDex.Scripts.Interfaces;
 using _ValsaDex.Scripts.Scriptable;
 using _ValsaDex.Scripts.Scriptable.Abilities;
 using _ValsaDex.Scripts.Scriptable.Components;
-using _ValsaDex.Scripts.Scriptable.Save;
 using _ValsaDex.Scripts.Stats;
 using UnityEngine;
 /// <summary>

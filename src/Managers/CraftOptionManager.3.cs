@@ -4,7 +4,6 @@ using UnityEngine.UI;					// For interacting with UI elements (Image, Text)
 using _ValsaDex.Scripts.UI;
 using _ValsaDex.Scripts.Scriptable;	// For accessing GameStateSo
 using _ValsaDex.Scripts.Save;		// For implementing ISaveable interface
-using _ValsaDex.Scripts.Audio;
 using ValsaDexStats;
 using TMPro;
 using _ValsaDex.Scripts.Scriptable.Components;

@@ -1,7 +1,3 @@
-using _ValsaDex.Scripts.Constants;
-using _ValsaDex.Scripts.KeplerFeatures.CraftRitual;
-using _ValsaDex.Scripts.KeplerFeatures.Inventory;
-using _ValsaDex.Scripts.KeplerFeatures.TD_GridTower;
 using _ValsaDex.Scripts.Save;
 using _ValsaDex.Scripts.Scriptable;
 using _ValsaDex.Scripts.UI;
@@ -9,7 +5,6 @@ using TMPro;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _ValsaDex.Scripts.Events.Custom_class_listeners;
 using _ValsaDex.Scripts.Scriptable.Components;
 using UnityEngine;
 using UnityEngine.UI;
@@ -517,7 +512,7 @@ namespace _ValsaDex.Scripts.Managers
                     var jsonStatUnlock = _jsonStatUnlocks.First(x => x.Json.Json.statDefId == "#% increased Physical Damage");
                     var jsonStatValue = new JsonStatValue
                     {
-                        jsonStatReferenceId = jsonStatUnlock.Json.statDefId, jsonRuntimeStatReference = jsonStatUnlock.Json, rolledValue = jsonStatUnlock.GetRandomValue(), modIndex = 0
+                        jsonStatReferenceId = jsonStatUnlock.Json.statDefId, jsonRuntimeStatReference = jsonStatUnlock.Json, rolledValue = jsonStatUnlock.GetRandomValue(0, itemToAdd.rarity), modIndex = 0
                     };
                     // The same JsonStatValue is stored at both allStats[0] and prefixStats[0],
                     // with modIndex 0 matching that slot.

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using _ValsaDex.Scripts.Components;
-using _ValsaDex.Scripts.Resources.Scripts.Tools;
 using _ValsaDex.Scripts.Save;
-using _ValsaDex.Scripts.Save.ScriptableObjects;
 using _ValsaDex.Scripts.Scriptable;
 using _ValsaDex.Scripts.Scriptable.Components;
 using _ValsaDex.Scripts.UI;
-using _ValsaDex.Scripts.Util;
 using UnityEngine;
 
 namespace _ValsaDex.Scripts.Managers

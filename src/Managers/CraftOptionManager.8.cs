@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _ValsaDex.Scripts.Database;
-using _ValsaDex.Scripts.GameCode;
-using _ValsaDex.Scripts.GameCode.Crafting;
 using _ValsaDex.Scripts.Save;
 using _ValsaDex.Scripts.Scriptable;
 using _ValsaDex.Scripts.Scriptable.Components;

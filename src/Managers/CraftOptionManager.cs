@@ -6,7 +6,6 @@ using _ValsaDex.Scripts.Save;
 using _ValsaDex.Scripts.Scriptable;
 using _ValsaDex.Scripts.Scriptable.Abilities;
 using _ValsaDex.Scripts.Scriptable.Components;
-using _ValsaDex.Scripts.Scriptable.UnityEvents;
 using _ValsaDex.Scripts.Unlocks;
 using _ValsaDex.Scripts.UI;
 using Unity.VisualScripting;

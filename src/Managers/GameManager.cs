@@ -345,7 +345,7 @@ namespace _ValsaDex.Scripts.Managers
                     // Units are initialised only after every unit has been instantiated, because
                     // each one receives the shared array by reference. playerUnitSo needs at least
                     // maxPlayerSpawn entries.
-                    _playerUnits[i].Init(i, this, playerUnitSo[i], ref EnemyManager.EnemyUnits, _passiveTreeUI, _challengeController, _abilityController, gameStateSo, _itemController);
+                    _playerUnits[i].Init(i, this, playerUnitSo[i], ref EnemyManager.EnemyUnits, _passiveTreeUI, _challengeController, _abilityController, gameStateSo, _itemController, isPlayer: true);
                     _playerUnits[i].Damageable.OnDisplayUnitMessage += _damagePopupManager.OnDisplayUnitMessage;
                     _playerUnits[i].Damageable.OnLifeModified += _damagePopupManager.OnLifeModified;
                     // Each unit's root node id keys its per-character node list. Two unit
@@ -1052,6 +1052,7 @@ namespace _ValsaDex.Scripts.Managers
             gameStateSo.GameOverTime = 5;
 
             _runInProgress = false;
+            _steamHelper.UpdateMostKillsScore(gameStateSo.EnemyKills, _passiveTreeUI.CurrentRunMode, _worldIndex);
             EnemyManager.EndRun();
             _abilityController.EndRun();
             _abilityStatManager.EndRun();
@@ -1437,6 +1438,7 @@ namespace _ValsaDex.Scripts.Managers
                 _passiveTreeUI.RandomChallengeNodePick();
             }
             _analyticsManager.GlobalLevelUpCustomEvent(gameStateSo.LevelCurrent);
+            _steamHelper.UpdateHighestLevelScore(gameStateSo.LevelCurrent);
             _saveLoadManager.Save();
         }
 
@@ -1452,7 +1454,7 @@ namespace _ValsaDex.Scripts.Managers
 
         private void OnWaveCompleted()
         {
-            _abilityStatManager.RewardItems(_passiveTreeUI.CurrentRunMode, worlds[_worldIndex].worldId);
+            _abilityStatManager.RewardItems(_passiveTreeUI.CurrentRunMode, worlds[_worldIndex].worldId, false);
         }
 
         private void OnKillCount()

@@ -1,10 +1,6 @@
 using UnityEngine;
-using _ValsaDex.Scripts.Factory;
 using _ValsaDex.Scripts.Save;
 using _ValsaDex.Scripts.Scriptable.Components;
-using _ValsaDex.Scripts.UI.Util;
-using _ValsaDex.Scripts.Utility;
-using _ValsaDex.Scripts.Event;
 
 namespace _ValsaDex.Scripts.Managers
 {

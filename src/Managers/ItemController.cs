@@ -281,8 +281,8 @@ namespace _ValsaDex.Scripts.Managers
                         modID = "",
                         modStat = equipmentItem.implicitMods[i].jsonStatReferenceId,
                         modStatValue = equipmentItem.implicitMods[i].rolledValue,
-                        modIndex = i
-                        
+                        modIndex = i,
+                        allModIndex = equipmentItem.implicitMods[i].modIndex
                     });
                 }
                 for (int i = 0; i < equipmentItem.prefixStats.Length; i++)
@@ -293,8 +293,8 @@ namespace _ValsaDex.Scripts.Managers
                         modID = "",
                         modStat = equipmentItem.prefixStats[i].jsonStatReferenceId,
                         modStatValue = equipmentItem.prefixStats[i].rolledValue,
-                        modIndex = i
-                        
+                        modIndex = i,
+                        allModIndex = equipmentItem.prefixStats[i].modIndex
                     });
                 }
                 for (int i = 0; i < equipmentItem.suffixStats.Length; i++)
@@ -305,8 +305,8 @@ namespace _ValsaDex.Scripts.Managers
                         modID = "",
                         modStat = equipmentItem.suffixStats[i].jsonStatReferenceId,
                         modStatValue = equipmentItem.suffixStats[i].rolledValue,
-                        modIndex = i
-                        
+                        modIndex = i,
+                        allModIndex = equipmentItem.suffixStats[i].modIndex
                     });
                 }
                 for (int i = 0; i < equipmentItem.corruptedStats.Length; i++)
@@ -317,8 +317,8 @@ namespace _ValsaDex.Scripts.Managers
                         modID = "",
                         modStat = equipmentItem.corruptedStats[i].jsonStatReferenceId,
                         modStatValue = equipmentItem.corruptedStats[i].rolledValue,
-                        modIndex = i
-                        
+                        modIndex = i,
+                        allModIndex = equipmentItem.corruptedStats[i].modIndex
                     });
                 }
                 for (int i = 0; i < equipmentItem.essenceStats.Length; i++)
@@ -329,8 +329,8 @@ namespace _ValsaDex.Scripts.Managers
                         modID = "",
                         modStat = equipmentItem.essenceStats[i].jsonStatReferenceId,
                         modStatValue = equipmentItem.essenceStats[i].rolledValue,
-                        modIndex = i
-                        
+                        modIndex = i,
+                        allModIndex = equipmentItem.essenceStats[i].modIndex
                     });
                 }
             }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using _ValsaDex.Scripts.Components;
-using _ValsaDex.Scripts.Controllers;
-using _ValsaDex.Scripts.Csv;
 using _ValsaDex.Scripts.Interfaces;
 using _ValsaDex.Scripts.Misc;
 using _ValsaDex.Scripts.Scriptable;

@@ -371,7 +371,7 @@ namespace _ValsaDex.Scripts.Managers
 
         private void OpenTextInputWindow()
         {
-            Instantiate(textInputController, transform).Init(OnImportConfirm);
+            Instantiate(textInputController, transform).Init(OnImportConfirm, null);
         }
         
         private void OnImportConfirm(string inputText)
@@ -585,10 +585,8 @@ namespace _ValsaDex.Scripts.Managers
                 visualSlider.value = saveLoadManager.SavedState.settingsState.visualAlpha;
                 OnFPSDropdown(fpsDropdown.value);
                 OnWindowMode(fullScreenMode.value);
-                // Music and sfx are always applied with option 0 here, even though the saved
-                // dropdown values are restored into the UI above.
-                OnMusicDropdown(0);
-                OnSfxDropdown(0);
+                OnMusicDropdown(musicDropdown.value);
+                OnSfxDropdown(sfxDropdown.value);
                 OnConfirmDropdown(confirmDropdown.value);
                 OnDamagePopupDropdown(damageDropdown.value);
                 OnDamageFlashDropdown(damageFlashDropdown.value);

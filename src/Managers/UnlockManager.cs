@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _ValsaDex.Scripts.Actors.Components.Unit;
 using _ValsaDex.Scripts.PassiveTree;
 using _ValsaDex.Scripts.Save;
 using _ValsaDex.Scripts.Scriptable;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _ValsaDex.Scripts.Conditions;
 using _ValsaDex.Scripts.Managers;
 using _ValsaDex.Scripts.Save;
 using _ValsaDex.Scripts.Scriptable;
@@ -755,6 +754,37 @@ namespace _ValsaDex.Scripts.PassiveTree
             }
 
             return availableNodes;
+        }
+
+        /// <summary>
+        /// Returns the nodes of the given set that link, through nodes of the set, to the selected
+        /// class's root. A set without that root reaches nothing. For example, with root–A–B in the
+        /// set and A taken out, only the root is returned.
+        /// </summary>
+        private HashSet<PassiveNode> SelectNodesReachableFromStart(HashSet<PassiveNode> nodes)
+        {
+            var reachable = new HashSet<PassiveNode>();
+            if (!nodes.Contains(_selectedClassNodes))
+                return reachable;
+
+            var front = new Queue<PassiveNode>();
+            reachable.Add(_selectedClassNodes);
+            front.Enqueue(_selectedClassNodes);
+
+            while (front.Count > 0)
+            {
+                var node = front.Dequeue();
+
+                foreach (var neighbor in node.NeighborPassiveNodes.Values)
+                {
+                    if (!nodes.Contains(neighbor) || !reachable.Add(neighbor))
+                        continue;
+
+                    front.Enqueue(neighbor);
+                }
+            }
+
+            return reachable;
         }
 
         private void DrawHighlightPath(IEnumerable<PassiveNode> path)

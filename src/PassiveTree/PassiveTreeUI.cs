@@ -1022,6 +1022,33 @@ namespace _ValsaDex.Scripts.PassiveTree
             }
             return result;
         }
+
+        /// <summary>
+        /// Returns the nodes of the given set that link, through nodes of the set, to a start: the
+        /// shared start node 1 or a class start (root node) held in the set. A node cut off from
+        /// every start is left out, which is what the refunds take away.
+        /// </summary>
+        private HashSet<PassiveNode> SelectNodesReachableFromStart(HashSet<PassiveNode> nodes)
+        {
+            var reachable = new HashSet<PassiveNode>();
+            var front = new Queue<PassiveNode>();
+            foreach (var n in nodes.Where(n => n.Id == 1 || n.IsRootNode))
+            {
+                reachable.Add(n);
+                front.Enqueue(n);
+            }
+
+            while (front.Count > 0)
+            {
+                var node = front.Dequeue();
+                foreach (var neighbor in node.NeighborPassiveNodes.Values)
+                {
+                    if (!nodes.Contains(neighbor) || !reachable.Add(neighbor)) continue;
+                    front.Enqueue(neighbor);
+                }
+            }
+            return reachable;
+        }
        
         /// <summary>
         /// In Random mode clicks are ignored because the tree is filled by RandomChallengeNodePick.

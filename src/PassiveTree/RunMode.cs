@@ -9,5 +9,6 @@ namespace _ValsaDex.Scripts.PassiveTree
         Random,
         Planned,
         DIY,
+        Normal,
     }
 }

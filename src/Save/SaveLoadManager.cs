@@ -348,12 +348,11 @@ namespace _ValsaDex.Scripts.Save
 
                     if (DoesBackupSaveExist(saveSlot, saveType))
                     {
-                        // The backup is read as plain JSON only, with no base64 step.
                         saveFilePath = GetFilePathBackup(saveSlot, saveType);
                         try
                         {
                             string json = File.ReadAllText(saveFilePath);
-                            SavedStateOne = JsonConvert.DeserializeObject<SaveGameState>(json);
+                            SavedStateOne = JsonConvert.DeserializeObject<SaveGameState>(ReadSaveText(json));
                             IsNewGame = false;
                         }
                         catch (Exception ex2)
@@ -401,7 +400,7 @@ namespace _ValsaDex.Scripts.Save
                         try
                         {
                             string json = File.ReadAllText(saveFilePath);
-                            SavedStateTwo = JsonConvert.DeserializeObject<SaveGameState>(json);
+                            SavedStateTwo = JsonConvert.DeserializeObject<SaveGameState>(ReadSaveText(json));
                             IsNewGame = false;
                         }
                         catch (Exception ex2)
@@ -449,7 +448,7 @@ namespace _ValsaDex.Scripts.Save
                         try
                         {
                             string json = File.ReadAllText(saveFilePath);
-                            SavedStateThree = JsonConvert.DeserializeObject<SaveGameState>(json);
+                            SavedStateThree = JsonConvert.DeserializeObject<SaveGameState>(ReadSaveText(json));
                             IsNewGame = false;
                         }
                         catch (Exception ex2)
@@ -464,8 +463,23 @@ namespace _ValsaDex.Scripts.Save
         }
         
         /// <summary>
-        /// Reads the backup as plain JSON. If that fails it starts a fresh game, so loading always
-        /// ends with some state.
+        /// Text of a save file as JSON: plain JSON as it is, else the base64 of a
+        /// BinaryFormatter-serialized string, as RequestSave writes it.
+        /// </summary>
+        private static string ReadSaveText(string text)
+        {
+            if (text.Contains("Path Of Survivors"))
+            {
+                return text;
+            }
+            BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new StringOnlyBinder();
+            return (string) bf.Deserialize(new MemoryStream(Convert.FromBase64String(text)));
+        }
+
+        /// <summary>
+        /// Reads the backup, a copy of the main file. If that fails it starts a fresh game, so
+        /// loading always ends with some state.
         /// </summary>
         private void RequestBackupLoad(ESaveSlot slot, ESaveType saveType)
         {
@@ -476,7 +490,7 @@ namespace _ValsaDex.Scripts.Save
             try
             {
                 string json = File.ReadAllText(saveFilePath);
-                SavedState = JsonConvert.DeserializeObject<SaveGameState>(json);
+                SavedState = JsonConvert.DeserializeObject<SaveGameState>(ReadSaveText(json));
                 IsNewGame = false;
                 GlobalMessageManager.Instance.Show("Backup save file loaded!", 10f);
             }

@@ -101,7 +101,7 @@ namespace _ValsaDex.Scripts.Steam
 					handle = SteamUserStats.DownloadLeaderboardEntries(_steamLeaderboard, _type, 1, entries);
 					m_downloadResult.Set(handle, OnLeaderboardScoresDownloadedAsyncComplete);
 					break;
-				case ELeaderboardDataRequest.k_ELeaderboardDataRequestAroundUser:
+				case ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser:
 					// With the default of 10 entries this asks for 5 ranks above and 5 below the
 					// user, range -5 to 5.
 					handle = SteamUserStats.DownloadLeaderboardEntries(_steamLeaderboard, _type, -entries / 2,

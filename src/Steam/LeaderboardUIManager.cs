@@ -31,6 +31,7 @@ namespace _ValsaDex.Scripts.Steam
 		public void Init(SteamHelper steamHelper)
 		{
 			_steamHelper = steamHelper;
+			if (steamHelper.IsInit) steamHelper.GetAllLeaderboardReferences();
 		}
 
 		/// <summary>

@@ -9,7 +9,6 @@ using UnityEngine;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using Debug = UnityEngine.Debug;
-using EventType = _ValsaDex.Scripts.Events.EventType;
 
 namespace _ValsaDex.Scripts.Steam
 {
@@ -236,7 +235,7 @@ namespace _ValsaDex.Scripts.Steam
         /// Builds 21 boards: one for highest level, plus 5 worlds × 4 run modes = 20 most-kills
         /// boards. Each LeaderboardId must match a board name configured in Steam.
         /// </summary>
-        private void GetAllLeaderboardReferences()
+        public void GetAllLeaderboardReferences()
         {
             PlaytestHighestLevel = new LeaderboardReference() { LeaderboardId = "PlaytestHighestLevel", LeaderboardName = "Playtest Highest Level" };
             PlaytestWorldOneMostKillsInClassic = new LeaderboardReference() { LeaderboardId = "PlaytestWorldOneMostKillsInClassic", LeaderboardName = "Playtest World One Most Kills In Classic" };

@@ -181,7 +181,7 @@ namespace _ValsaDex.Scripts.UI
 
             if (!_hoverExit)
             {
-                TooltipUI.Instance?.Show(GetInfo(), delay: 0.0f, null, true);
+                TooltipUI.Instance?.Show(GetInfo(), duration: 0.0f, null, true);
             }
             else if (_selected)
             {
@@ -189,7 +189,7 @@ namespace _ValsaDex.Scripts.UI
                     .ShowSelected(GetInfo(), 
                         transform.position,
                         gameObject,
-                        delay: 0.0f,
+                        duration: 0.0f,
                         true);
             }
         }

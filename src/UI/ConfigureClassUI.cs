@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Rendering;
 using UnityEngine.Serialization;
-using UnityEngine.SocialPlatforms.Impl;
 
 namespace _ValsaDex.Scripts.UI
 {

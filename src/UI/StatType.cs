@@ -14,5 +14,6 @@ namespace _ValsaDex.Scripts.UI
         Corrupted,
         Scourge,
         Essence,
+        Weapon,
     }
 }

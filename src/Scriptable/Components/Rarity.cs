@@ -15,6 +15,7 @@ namespace _ValsaDex.Scripts.Scriptable.Components
         Rare,
         Epic,
         Legendary,
-        Unique
+        Unique,
+        Preview
     }
 }

@@ -31,7 +31,7 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
 
                 // Both the direction and the destination use the same random index, so the
                 // projectile turns toward exactly the target it will then travel to.
-                AbilityAction.direction = (AbilityAction.UnitSelf.RandomTargetAt(randomIndex) - (Vector2)AbilityAction.MyTransform.position).normalized;
+                AbilityAction.direction = (AbilityAction.UnitSelf.RandomTargetAt(randomIndex) - AbilityAction.MyTransform.position).normalized;
                 AbilityAction.MyTransform.rotation = RotateAction();
                 AbilityAction.destination = AbilityAction.UnitSelf.RandomTargetAt(randomIndex);
             }

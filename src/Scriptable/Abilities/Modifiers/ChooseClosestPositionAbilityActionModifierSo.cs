@@ -26,7 +26,7 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
                 // later frames.
                 if (AbilityAction.direction == Vector3.zero)
                 {
-                    AbilityAction.direction = (AbilityAction.UnitSelf.ClosestTarget - (Vector2)AbilityAction.MyTransform.position).normalized;
+                    AbilityAction.direction = (AbilityAction.UnitSelf.ClosestTarget - AbilityAction.MyTransform.position).normalized;
                     AbilityAction.destination = AbilityAction.UnitSelf.ClosestTarget;
                     AbilityAction.targetUnit = AbilityAction.UnitSelf.ClosestTargetUnit;
 

@@ -27,7 +27,7 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
 
                     // A single random index feeds both the direction and the destination, so they
                     // point at the same target.
-                    AbilityAction.direction = (AbilityAction.UnitSelf.RandomTargetAt(randomIndex) - (Vector2)AbilityAction.MyTransform.position).normalized;
+                    AbilityAction.direction = (AbilityAction.UnitSelf.RandomTargetAt(randomIndex) - AbilityAction.MyTransform.position).normalized;
                     AbilityAction.MyTransform.rotation = RotateAction();
                     AbilityAction.destination = AbilityAction.UnitSelf.RandomTargetAt(randomIndex);
                 }

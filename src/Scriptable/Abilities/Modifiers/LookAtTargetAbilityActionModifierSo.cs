@@ -22,7 +22,7 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
                 // The direction is recalculated from destination every frame. When the projectile
                 // sits exactly on its destination, normalizing gives a zero vector and the angle
                 // becomes 0 plus the offset.
-                AbilityAction.direction = (AbilityAction.destination - (Vector2)AbilityAction.MyTransform.position).normalized;
+                AbilityAction.direction = (AbilityAction.destination - AbilityAction.MyTransform.position).normalized;
                 AbilityAction.MyTransform.rotation = RotateAction();
             }
 

@@ -1,0 +1,40 @@
+// Stand-in for UnityEngine.Events: UnityEvent and UnityAction (runtime listeners invoked in order).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> _listeners = new();
+
+        public void AddListener(UnityAction call) => _listeners.Add(call);
+        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
+        public void RemoveAllListeners() => _listeners.Clear();
+
+        public void Invoke()
+        {
+            foreach (var listener in _listeners.ToArray()) listener();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0>
+    {
+        private readonly List<UnityAction<T0>> _listeners = new();
+
+        public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
+        public void RemoveAllListeners() => _listeners.Clear();
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (var listener in _listeners.ToArray()) listener(arg0);
+        }
+    }
+}
