@@ -63,14 +63,14 @@ namespace Host
         /// its reports under Assets/..., so it runs in a scratch folder; the working directory is
         /// restored afterwards, and the scratch folder removed.
         /// </summary>
-        public static JsonScriptableObject Load(string dataDir)
+        public static JsonScriptableObject Load(string dataDir, string nodesFile = "nodes.json")
         {
             var asset = ScriptableObject.CreateInstance<JsonScriptableObject>();
             InitializeSerializedLists(asset);
 
             foreach (var (field, file) in TextAssets)
             {
-                var path = Path.Combine(dataDir, file);
+                var path = Path.Combine(dataDir, field == "nodesJson" ? nodesFile : file);
                 GetField(field).SetValue(asset, new TextAsset(File.ReadAllText(path)));
             }
 

@@ -12,16 +12,20 @@ using _ValsaDex.Scripts.Misc;
 using _ValsaDex.Scripts.PassiveTree;
 using _ValsaDex.Scripts.Scriptable;
 using _ValsaDex.Scripts.Scriptable.Abilities;
+using _ValsaDex.Scripts.Scriptable.Abilities.Modifiers;
 using _ValsaDex.Scripts.Scriptable.Animations;
 using _ValsaDex.Scripts.Scriptable.Components;
 using _ValsaDex.Scripts.Scriptable.World;
 using _ValsaDex.Scripts.Steam;
 using _ValsaDex.Scripts.UI;
 using Cinemachine;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering;
+using UnityEngine.UI;
+using ValsaDexStats;
 using Object = UnityEngine.Object;
 
 namespace Host
@@ -61,8 +65,73 @@ namespace Host
             gameManager.name = "GameManager";
         }
 
+        /// <summary>What the game's prefabs hold that the code takes by index or from a script's own object.</summary>
+        private static void PrefabRules()
+        {
+            foreach (var type in new[]
+                     {
+                         typeof(InventoryItemStatSlotUI), typeof(PassiveNodeUI), typeof(EquipmentSlotUI), typeof(AbilitySlotUINew), typeof(InventorySlotUI),
+                         typeof(RewardButtonUI), typeof(UnlockableButton), typeof(UnitInfoIconUI), typeof(GoldPerSecond), typeof(SelectableObject), typeof(AbilitySlotUI)
+                     })
+                Serialized.Shapes[type.Name] = go => Part<MouseEnterExitEvents>(go);
+            Serialized.Shapes[nameof(UnitInfoIconUI)] += go => Part<SelectableObject>(go);
+            Serialized.Shapes[nameof(AbilitySlotUI)] += go =>
+            {
+                Part<SelectableObject>(go);
+                Part<Button>(go);
+                Children(go, 3);
+                Children(go.transform.GetChild(1).gameObject, 2);
+                Part<Image>(go.transform.GetChild(1).gameObject);
+                Part<Image>(go.transform.GetChild(2).gameObject);
+            };
+            Serialized.Shapes[nameof(UnitInfoUI)] = go =>
+            {
+                Children(go, 1);
+                Part<MouseEnterExitEvents>(go.transform.GetChild(0).gameObject);
+                Part<SelectableObject>(go.transform.GetChild(0).gameObject);
+            };
+            Serialized.Shapes[nameof(CancelInput)] = go =>
+            {
+                Part<SelectableObject>(go);
+                Part<Button>(go);
+            };
+            Serialized.Shapes[nameof(Button)] = go =>
+            {
+                Children(go, 4);
+                Part<TextMeshProUGUI>(go.transform.GetChild(0).gameObject);
+            };
+            Serialized.Shapes["SetupRunController.classSelectButtons"] = go => Children(go, 4);
+            foreach (var (key, size) in new (string, int)[]
+                     {
+                         ("RewardSlotUI.buttons", 3), ("RewardSlotUI.buttonsUI", 3), ("RewardSlotUI.player", 3), ("RewardSlotUI.icon", 3),
+                         ("AbilityController.equipmentSlots", 6), ("AbilityController.equippedAbilityText", 6), ("AbilityController.inventorySlotsPlayer", 20),
+                         ("ItemController.equipmentSlots", 9), ("ItemController.inventorySlotsPlayer", 20), ("ItemController.currencySlots", 6),
+                         ("CurrencyController.currencySlots", 6), ("ClassPickUI.classStats", 2), ("HudManager.unitInfoUIs", 6),
+                         ("LevelController.classPickUi", 1), ("LevelController.onNoticePerCharacter", 6), ("RunStatController.runStatClasses", 6),
+                         ("RunStatClassUI.abilityDamage", 6), ("SetupRunController.classSelectButtons", 6), ("TooltipUI.tooltipUIParents", 1),
+                         ("UnlockManager.worldClearedStars", 5), ("WorldController.buttonTexts", 5), ("WorldController.worldButtons", 5),
+                         ("PassiveTreeUI.runModeButtons", 4), ("UnitSo.ClassUnits", 1), ("CustomAnimationSo.FrameArray", 1),
+                         ("IconIdleUIPicker.iconIdleUIs", 6), ("IconIdleUIPicker.iconIdleUIsCharWindow", 6), ("IconIdleUIPicker.iconIdleUIsMainWindow", 6),
+                         ("IconIdleUIPicker.classNames", 6), ("UnitInfoUI.iconSpawned", 6)
+                     })
+                Serialized.Sizes[key] = size;
+            foreach (var kind in new[] { "Prefix", "Suffix", "Corrupted", "Essence" })
+            {
+                Serialized.Sizes[$"ItemController.itemStats{kind}CraftSlots"] = 3;
+                Serialized.Sizes[$"AbilityController.itemStats{kind}CraftSlots"] = 3;
+            }
+        }
+
+        private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
+
+        private static void Children(GameObject go, int count)
+        {
+            for (var i = go.transform.childCount; i < count; i++) new GameObject("Child" + i).transform.SetParent(go.transform, false);
+        }
+
         private static GameObject BuildAssets()
         {
+            PrefabRules();
             Engine.CreatingAssets = true;
             try
             {
@@ -71,8 +140,14 @@ namespace Host
                 var input = ScriptableObject.CreateInstance<InputReaderSo>();
                 Serialized.Shared.AddRange(new Object[] { GameState, input, Data });
 
-                var abilities = Classes.Select(c => Ability(c.cls.ToString())).ToList();
-                var players = Classes.Select((c, i) => Unit(c.cls.ToString(), c.cls, c.root, 100, abilities[i])).ToArray();
+                var abilities = new[]
+                {
+                    Ability("sweep", "Sweep", "+# Base Physical Damage", 5), Ability("support", "Support", "#% increased Damage", 10),
+                    Ability("shuriken", "Ping Pong Shuriken", "+# Base Physical Damage", 6), Ability("bubble", "Bubble", "+# Base Fire Damage", 6),
+                    Ability("crossbone", "Crossbone", "+# Base Physical Damage", 7), Ability("nether", "Nether", "+# Base Fire Damage", 7),
+                    Ability("shockwave", "Shockwave", "+# Base Physical Damage", 8)
+                };
+                var players = Classes.Select(c => Unit(c.cls.ToString(), c.cls, c.root, 100, abilities[0])).ToArray();
                 var enemies = new[] { Unit("Slime", StartingClasses.None, 0, 20, null), Unit("Bat", StartingClasses.None, 0, 30, null) };
                 var world = ScriptableObject.CreateInstance<World>();
                 Serialized.Set(world, "worldId", 1);
@@ -116,7 +191,7 @@ namespace Host
 
         private static T Prefab<T>(string name) where T : Component
         {
-            var component = new GameObject(name).AddComponent<T>();
+            var component = (T)Serialized.Add(new GameObject(name), typeof(T));
             Serialized.Fill(component);
             return component;
         }
@@ -164,23 +239,38 @@ namespace Host
                 typeof(ConfigureClassUI), typeof(LoadOutManager), typeof(LeaderboardUIManager), typeof(CraftOptionManager), typeof(TutorialManager),
                 typeof(ChallengeController), typeof(BestiaryManager), typeof(HudManager), typeof(CharacterPassiveTree), typeof(RunStatController)
             };
-            var components = parts.Select(root.AddComponent).ToList();
+            var components = parts.Select(p => Serialized.Add(root, p)).ToList();
             var child = new GameObject("AbilityStatManager");
             child.transform.SetParent(root.transform, false);
-            components.Add(child.AddComponent<AbilityStatManager>());
+            components.Add(Serialized.Add(child, typeof(AbilityStatManager)));
+            Serialized.Set(root.GetComponent<CharacterPassiveTree>(), "jsonScriptableObject", GameData.Load(GameData.DataDir, "classNodes.json"));
             foreach (var component in components) Serialized.Fill(component);
             return root.GetComponent<PassiveTreeUI>();
         }
 
-        private static ProjectileAbilitySo Ability(string name)
+        /// <summary>A projectile ability: aims at the closest target, deals one hit, ends on the hit or after its duration.</summary>
+        private static ProjectileAbilitySo Ability(string id, string name, string statId, float statValue)
         {
             var ability = ScriptableObject.CreateInstance<ProjectileAbilitySo>();
-            ability.name = name + "Attack";
-            Serialized.Set(ability, "AbilityID", name.ToLowerInvariant() + "_attack");
-            Serialized.Set(ability, "AbilityName", name + " Attack");
-            Serialized.Set(ability, "Range", 3f);
-            Serialized.Set(ability, "Speed", 5f);
-            var action = new GameObject(name + "AbilityPrefab");
+            ability.name = name;
+            Serialized.Set(ability, "AbilityID", id);
+            Serialized.Set(ability, "AbilityName", name);
+            Serialized.Set(ability, "Range", 6f);
+            Serialized.Set(ability, "Speed", 8f);
+            Serialized.Set(ability, "Tags", new[] { "projectile", "damage" });
+            Serialized.Set(ability, "AbilityInfo", new AbilityInfo
+            {
+                base_cooldown = 1, duration = 2,
+                StatSos = new[] { new StatSo { StatId = statId, StatValue = statValue, StatDescription = statId.Replace("#", statValue.ToString()) } }
+            });
+            Serialized.Set(ability, "ActionModifierSos", new List<AbilityActionModifierSo>
+            {
+                ScriptableObject.CreateInstance<ChooseClosestPositionAbilityActionModifierSo>(),
+                ScriptableObject.CreateInstance<DamageSingleInstanceAbilityActionModifierSo>(),
+                ScriptableObject.CreateInstance<DeactivateOnHitAbilityActionModifierSo>(),
+                ScriptableObject.CreateInstance<DeactivateOnTimeAbilityActionModifierSo>()
+            });
+            var action = new GameObject(name + "Prefab");
             action.AddComponent<SpriteRenderer>();
             action.AddComponent<CircleCollider2D>().isTrigger = true;
             Serialized.Set(ability, "AbilityPrefab", action.AddComponent<AbilityAction>());
@@ -197,13 +287,11 @@ namespace Host
             Serialized.Set(unit, "RootNodeID", root);
             Serialized.Set(unit, "AbilitySo", ability == null ? new List<AbilitySo>() : new List<AbilitySo> { ability });
             Serialized.Fill(unit);
+            Serialized.Set(unit.ClassUnits[0], "classId", "one");
+            Serialized.Set(unit.ClassUnits[0], "ClassName", name);
+            Serialized.Set(unit.ClassUnits[0], "UnlockableId", "free");
             Serialized.Set(unit.PlayerLife, "initialMaxValue", life);
             Serialized.Set(unit.PlayerMana, "initialMaxValue", 50f);
-            foreach (var animation in new[] { unit.AnimationSoIdle, unit.AnimationSoRun })
-            {
-                Serialized.Set(animation, "FrameArray", new[] { new Sprite() });
-                Serialized.Set(animation, "TotalAnimationTime", 1f);
-            }
             return unit;
         }
     }

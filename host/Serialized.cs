@@ -13,10 +13,22 @@ namespace Host
     public static class Serialized
     {
         private const int MaxDepth = 4;
+
+        /// <summary>Art sets (sprite arrays) that the code indexes by kind get this many blank sprites.</summary>
+        private const int ArtSetSize = 10;
         private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         /// <summary>Assets that every reference of their type points at (the game state, the input reader, ...).</summary>
         public static readonly List<Object> Shared = new();
+
+        /// <summary>The sizes of the arrays and lists that the code indexes, by "Type.field".</summary>
+        public static readonly Dictionary<string, int> Sizes = new();
+
+        /// <summary>
+        /// What a prefab holds beside a script (by the script's type name) or in a field's object (by "Type.field"):
+        /// the components and children that the code takes from it.
+        /// </summary>
+        public static readonly Dictionary<string, Action<GameObject>> Shapes = new();
 
         public static void Fill(object target, int depth = 0)
         {
@@ -25,7 +37,7 @@ namespace Host
                 foreach (var field in type.GetFields(Fields))
                 {
                     if (!IsSerialized(field) || field.GetValue(target) != null) continue;
-                    var value = Blank(field, target, depth);
+                    var value = Blank(field, target, type.Name + "." + Name(field), depth);
                     if (value != null) field.SetValue(target, value);
                 }
             }
@@ -34,14 +46,23 @@ namespace Host
         private static bool IsSerialized(FieldInfo f) =>
             !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
-        private static object Blank(FieldInfo field, object owner, int depth)
+        private static string Name(FieldInfo field) => field.Name.Trim('<', '_').Split('>')[0];
+
+        private static object Blank(FieldInfo field, object owner, string key, int depth)
         {
             var type = field.FieldType;
             if (type == typeof(string)) return "";
-            if (type.IsArray) return Array.CreateInstance(type.GetElementType()!, 0);
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            Sizes.TryGetValue(key, out var size);
+            if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var element = type.IsArray ? type.GetElementType()! : type.GetGenericArguments()[0];
+                if (element == typeof(Sprite) && !Sizes.ContainsKey(key)) size = ArtSetSize;
+                var items = Array.CreateInstance(element, size);
+                for (var i = 0; i < size; i++) items.SetValue(BlankObject(element, Name(field) + i, owner, depth, key), i);
+                return type.IsArray ? items : Activator.CreateInstance(type, items);
+            }
             if (type.IsAbstract || type.IsInterface || type.IsGenericType || typeof(Delegate).IsAssignableFrom(type)) return null;
-            if (typeof(Object).IsAssignableFrom(type)) return depth >= MaxDepth ? null : BlankObject(type, field.Name, owner, depth);
+            if (typeof(Object).IsAssignableFrom(type)) return depth >= MaxDepth ? null : BlankObject(type, Name(field), owner, depth, key);
             if (type.GetCustomAttribute<SerializableAttribute>() == null || type.GetConstructor(Type.EmptyTypes) == null || typeof(IEnumerable).IsAssignableFrom(type)) return null;
             if (depth >= MaxDepth) return null;
             var value = Activator.CreateInstance(type);
@@ -49,22 +70,31 @@ namespace Host
             return value;
         }
 
-        private static Object BlankObject(Type type, string fieldName, object owner, int depth)
+        private static object BlankObject(Type type, string name, object owner, int depth, string key)
         {
+            if (type.IsAbstract || type.IsInterface) return null;
+            if (!typeof(Object).IsAssignableFrom(type))
+            {
+                if (type.IsValueType) return Activator.CreateInstance(type);
+                if (type.GetConstructor(Type.EmptyTypes) == null) return null;
+                var value = Activator.CreateInstance(type);
+                Fill(value, depth + 1);
+                return value;
+            }
             foreach (var shared in Shared)
                 if (type.IsInstanceOfType(shared)) return shared;
             var creating = Engine.CreatingAssets;
             Engine.CreatingAssets = true;
             try
             {
-                var name = fieldName.Trim('<', '_').Split('>')[0];
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     var go = new GameObject(name);
                     var isPrefab = name.Contains("prefab", StringComparison.OrdinalIgnoreCase);
                     if (!isPrefab && owner is Component c) go.transform.SetParent(c.transform, false);
+                    if (Shapes.TryGetValue(key, out var shape)) shape(go);
                     if (type == typeof(GameObject)) return go;
-                    var component = type == typeof(Transform) || type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
+                    var component = type == typeof(Transform) || type == typeof(RectTransform) ? go.transform : Add(go, type);
                     Fill(component, depth + 1);
                     return component;
                 }
@@ -79,6 +109,15 @@ namespace Host
             {
                 Engine.CreatingAssets = creating;
             }
+        }
+
+        /// <summary>Adds a script with what its prefab holds beside it (see Shapes).</summary>
+        public static Component Add(GameObject go, Type type)
+        {
+            var component = go.AddComponent(type);
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                if (Shapes.TryGetValue(t.Name, out var shape)) shape(go);
+            return component;
         }
 
         /// <summary>Sets a serialized field or a [field: SerializeField] property's backing field by name.</summary>

@@ -108,13 +108,13 @@ namespace _ValsaDex.Scripts.PassiveTree
         /// in GetStartingClass, so the unit managers passed to Init must come in the same order.
         /// Index 3 is the class selected by default.
         /// </summary>
-        private readonly List<int> _startingNodeIDs = new() {8416, 4982, 9427, 0, 5367};
+        private readonly List<int> _startingNodeIDs = new() {44683, 47175, 50459, 50986, 54447, 61525};
         /// <summary>
         /// The X and Y lists are indexed by the StartingClasses value, not by the order of the node
         /// ids.
         /// </summary>
-        private readonly List<int> _startingNodePositionX = new() {83, 0, -83, 0, 0};
-        private readonly List<int> _startingNodePositionY = new() {193, 158, 193, 0, 37};
+        private readonly List<int> _startingNodePositionX = new() {83, 0, -83, 0, 0, 0};
+        private readonly List<int> _startingNodePositionY = new() {193, 158, 193, 0, 37, -37};
 
         public event Action<int, PassiveNode> OnRefund;
         public event Action<int, PassiveNode> OnNodeAllocated;

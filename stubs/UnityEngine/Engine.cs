@@ -176,8 +176,8 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 if (go.activeInHierarchy) Deactivate(go);
-                foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
                 foreach (var c in go.components.ToArray()) DestroyComponent(c);
+                foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
                 go.transform.parent?.children.Remove(go.transform);
                 go.destroyed = true;
                 Objects.Remove(go);
