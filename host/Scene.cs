@@ -90,6 +90,7 @@ namespace Host
                 Part<MouseEnterExitEvents>(go.transform.GetChild(0).gameObject);
                 Part<SelectableObject>(go.transform.GetChild(0).gameObject);
             };
+            Serialized.Shapes[nameof(ButtonOnClickAction)] = go => Part<Button>(go);
             Serialized.Shapes[nameof(CancelInput)] = go =>
             {
                 Part<SelectableObject>(go);
@@ -148,12 +149,13 @@ namespace Host
                     Ability("shockwave", "Shockwave", "+# Base Physical Damage", 8)
                 };
                 var players = Classes.Select(c => Unit(c.cls.ToString(), c.cls, c.root, 100, abilities[0])).ToArray();
-                var enemies = new[] { Unit("Slime", StartingClasses.None, 0, 20, null), Unit("Bat", StartingClasses.None, 0, 30, null) };
+                var enemies = new[] { Unit("Slime", StartingClasses.None, 0, 20, abilities[0]), Unit("Bat", StartingClasses.None, 0, 30, abilities[0]) };
                 var world = ScriptableObject.CreateInstance<World>();
                 Serialized.Set(world, "worldId", 1);
                 Serialized.Set(world, "worldName", "Meadow");
                 Serialized.Set(world, "worldPrefab", new GameObject("WorldPrefab"));
                 Serialized.Set(world, "enemyUnitSo", enemies);
+                Serialized.Set(world, "maxEnemySpawn", 30);
                 Serialized.Fill(world);
 
                 Serialized.Set(GameState, "abilitySos", abilities.Cast<AbilitySo>().ToList());
@@ -260,7 +262,7 @@ namespace Host
             Serialized.Set(ability, "Tags", new[] { "projectile", "damage" });
             Serialized.Set(ability, "AbilityInfo", new AbilityInfo
             {
-                base_cooldown = 1, duration = 2,
+                base_cooldown = 0.2f, duration = 2,
                 StatSos = new[] { new StatSo { StatId = statId, StatValue = statValue, StatDescription = statId.Replace("#", statValue.ToString()) } }
             });
             Serialized.Set(ability, "ActionModifierSos", new List<AbilityActionModifierSo>

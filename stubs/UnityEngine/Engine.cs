@@ -14,6 +14,7 @@ namespace UnityEngine
         private static readonly List<(MonoBehaviour target, string method, float left)> Invokes = new();
         private static readonly HashSet<(Collider2D, Collider2D)> Touching = new();
         private static readonly Dictionary<(Type, string), MethodInfo> Methods = new();
+        private static readonly Dictionary<(Type, string), Action<MonoBehaviour>> FrameCalls = new();
         private static readonly Dictionary<int, Action> Scenes = new();
         private static int? _sceneToLoad;
 
@@ -61,18 +62,23 @@ namespace UnityEngine
             Time.deltaTime = step * Time.timeScale;
             Time.time += Time.deltaTime;
             FrameCount++;
-            var behaviours = Behaviours().ToList();
-            foreach (var b in behaviours.Where(b => !b.started && Live(b)))
+            var behaviours = Behaviours();
+            foreach (var b in behaviours)
             {
+                if (b.started || !Live(b)) continue;
                 b.started = true;
                 Call(b, "Start");
             }
-            foreach (var b in behaviours.Where(b => b.started && Live(b))) Call(b, "Update");
+            foreach (var b in behaviours)
+                if (b.started && Live(b)) Call(b, "Update");
             RunInvokes();
-            foreach (var b in behaviours.Where(Live))
-            foreach (var c in b.coroutines.ToArray())
-                c.Tick();
-            foreach (var b in behaviours.Where(b => b.started && Live(b))) Call(b, "LateUpdate");
+            foreach (var b in behaviours)
+            {
+                if (b.coroutines.Count == 0 || !Live(b)) continue;
+                foreach (var c in b.coroutines.ToArray()) c.Tick();
+            }
+            foreach (var b in behaviours)
+                if (b.started && Live(b)) Call(b, "LateUpdate");
             Physics2D.Step(Touching);
             FlushDestroyed();
             if (_sceneToLoad is { } index)
@@ -84,8 +90,18 @@ namespace UnityEngine
 
         private static bool Live(MonoBehaviour b) => !b.destroyed && b.m_Enabled && b.gameObjectValue.activeInHierarchy;
 
-        private static IEnumerable<MonoBehaviour> Behaviours() =>
-            Objects.ToArray().Where(o => !o.destroyed).SelectMany(o => o.components.OfType<MonoBehaviour>().ToArray());
+        private static List<MonoBehaviour> Behaviours()
+        {
+            var behaviours = new List<MonoBehaviour>(Objects.Count * 4);
+            foreach (var o in Objects)
+            {
+                if (o.destroyed) continue;
+                foreach (var c in o.components)
+                    if (c is MonoBehaviour b)
+                        behaviours.Add(b);
+            }
+            return behaviours;
+        }
 
         internal static IEnumerable<T> Live<T>() where T : Behaviour =>
             Objects.Where(o => !o.destroyed && o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).Where(c => c.m_Enabled);
@@ -212,9 +228,37 @@ namespace UnityEngine
             return Methods[(type, name)] = found;
         }
 
+        /// <summary>The messages sent every frame, as compiled calls (null when the script has no such method).</summary>
+        private static Action<MonoBehaviour> FrameCall(Type type, string name)
+        {
+            if (FrameCalls.TryGetValue((type, name), out var call)) return call;
+            var method = FindMethod(type, name);
+            if (method != null && method.GetParameters().Length == 0 && method.ReturnType == typeof(void))
+            {
+                var target = System.Linq.Expressions.Expression.Parameter(typeof(MonoBehaviour));
+                call = System.Linq.Expressions.Expression.Lambda<Action<MonoBehaviour>>(
+                    System.Linq.Expressions.Expression.Call(System.Linq.Expressions.Expression.Convert(target, type), method), target).Compile();
+            }
+            return FrameCalls[(type, name)] = call;
+        }
+
         /// <summary>Sends a message as Unity does: the named method, if the script has one; exceptions are logged, not thrown.</summary>
         internal static void Call(MonoBehaviour target, string name, object argument = null)
         {
+            if (name is "Update" or "LateUpdate")
+            {
+                var call = FrameCall(target.GetType(), name);
+                if (call == null) return;
+                try
+                {
+                    call(target);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+                return;
+            }
             var method = FindMethod(target.GetType(), name);
             if (method == null) return;
             try

@@ -1,0 +1,49 @@
+using _ValsaDex.Scripts.PassiveTree;
+using _ValsaDex.Scripts.UI;
+using Host;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class RunTests
+    {
+        [Fact]
+        public void RunFromMenuKillsWavesLevelsEndsAndStartsTheNext()
+        {
+            using var game = new Game();
+            var state = Scene.GameState;
+            var tree = game.Get<PassiveTreeUI>();
+            tree.RunModeSelection((int)RunMode.Classic);
+            tree.PrepareRun();
+            game.Play(1);
+            Assert.False(game.Manager.InMenu);
+
+            var hud = game.Get<HudManager>();
+            hud.Pause();
+            var held = state.GameTime;
+            game.Play(5);
+            Assert.Equal(held, state.GameTime);
+            hud.Pause();
+            game.Play(1);
+            Assert.True(state.GameTime > held);
+
+            int kills = 0, wave = 0;
+            for (var t = 0; t < 900 && !game.Logged("Run ended!"); t += 5)
+            {
+                game.Play(5);
+                kills = System.Math.Max(kills, state.EnemyKills);
+                wave = System.Math.Max(wave, state.WaveCount);
+            }
+            Assert.True(game.Logged("Run ended!"));
+            Assert.True(kills > 0);
+            Assert.True(wave > 1);
+            Assert.True(state.Gold > 0);
+            Assert.True(state.LevelCurrent > 0);
+            Assert.True(game.Logged("Global Level up!"));
+
+            game.Play(state.GameOverTime > 0 ? (float)state.GameOverTime + 2 : 2);
+            Assert.False(game.Manager.InMenu);
+            Assert.Equal(2, game.Log.FindAll(l => l == "New run started!").Count);
+        }
+    }
+}
