@@ -756,6 +756,6 @@ namespace _ValsaDex.Scripts.Ability
 
         public double chillFreeze => Cold.baseWithoutMulti * CritMulti;
 
-        public double shock => Cold.baseWithoutMulti * CritMulti;
+        public double shock => Lightning.baseWithoutMulti * CritMulti;
     }
 }

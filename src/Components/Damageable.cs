@@ -826,8 +826,8 @@ namespace _ValsaDex.Scripts.Components
             _currentShockEffect += effect;
             
             if (_shockRoutine != null) return;
-            // The routine is null here, so this reset only zeroes _currentShockEffect. That
-            // discards the effect just added and starts the new shock at zero extra damage.
+            // The routine is null here, so this reset only zeroes _currentShockEffect; the new
+            // shock's routine then sets its own effect.
             ResetShockRoutine();
             
             _shockRoutine = StartCoroutine(ApplyShockDuration(effect, damageShockDuration));
@@ -853,6 +853,7 @@ namespace _ValsaDex.Scripts.Components
             
             OnDisplayUnitMessage?.Invoke("SHOCK", _shockColor, _unitSelf);
             _unitSelf.TagController.AddTag("Shock");
+            _currentShockEffect = effect;
             ColorSprite(_shockColor, duration);
 
             yield return new WaitForSeconds(duration);
