@@ -121,6 +121,8 @@ namespace Host
                 Serialized.Sizes[$"ItemController.itemStats{kind}CraftSlots"] = 3;
                 Serialized.Sizes[$"AbilityController.itemStats{kind}CraftSlots"] = 3;
             }
+            // save: the settings window's three slot entries (SettingsManager.saveSlotUIOne/Two/Three) stand for slots 1 to 3
+            Serialized.Shapes[nameof(SaveSlotUI)] = go => go.GetComponent<SaveSlotUI>().slot = (_ValsaDex.Scripts.Save.ESaveSlot)(Array.IndexOf(new[] { "saveSlotUIOne", "saveSlotUITwo", "saveSlotUIThree" }, go.name) + 1);
         }
 
         private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
