@@ -1,4 +1,4 @@
-// Start program: runs the game's scene at a fixed frame step for the given seconds of play (default 10).
+// Start program: runs the game's scene at a fixed frame step for the given seconds of play (default 10), then quits.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -14,6 +14,7 @@ namespace Host
             var seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 10f;
             Scene.Boot();
             Run(seconds);
+            Engine.Quit();
             Engine.Unload();
             return 0;
         }

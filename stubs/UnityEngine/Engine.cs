@@ -17,6 +17,7 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), Action<MonoBehaviour>> FrameCalls = new();
         private static readonly Dictionary<int, Action> Scenes = new();
         private static int? _sceneToLoad;
+        private static bool _quitSent;
 
         /// <summary>While true, new GameObjects are assets (prefabs): outside the scene, never awoken or updated.</summary>
         public static bool CreatingAssets { get; set; }
@@ -33,13 +34,23 @@ namespace UnityEngine
         public static void LoadScene(int buildIndex)
         {
             Unload();
-            QuitRequested = false;
+            QuitRequested = _quitSent = false;
             Scenes[buildIndex]();
         }
 
         internal static void RequestSceneLoad(int buildIndex) => _sceneToLoad = buildIndex;
 
         internal static void RequestQuit() => QuitRequested = true;
+
+        /// <summary>The application quits: OnApplicationQuit goes to every live script, once.</summary>
+        public static void Quit()
+        {
+            QuitRequested = true;
+            if (_quitSent) return;
+            _quitSent = true;
+            foreach (var b in Behaviours())
+                if (Live(b)) Call(b, "OnApplicationQuit");
+        }
 
         /// <summary>Destroys every scene object (OnDisable, OnDestroy) and clears the loop's state.</summary>
         public static void Unload()
@@ -81,6 +92,7 @@ namespace UnityEngine
                 if (b.started && Live(b)) Call(b, "LateUpdate");
             Physics2D.Step(Touching);
             FlushDestroyed();
+            if (QuitRequested) Quit();
             if (_sceneToLoad is { } index)
             {
                 _sceneToLoad = null;
