@@ -121,6 +121,8 @@ namespace Host
                 Serialized.Sizes[$"ItemController.itemStats{kind}CraftSlots"] = 3;
                 Serialized.Sizes[$"AbilityController.itemStats{kind}CraftSlots"] = 3;
             }
+            // unlocks: the leaderboard panel's rows
+            Serialized.Sizes["LeaderboardUIManager.leaderboardEntries"] = 10;
         }
 
         private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
@@ -150,13 +152,17 @@ namespace Host
                 };
                 var players = Classes.Select(c => Unit(c.cls.ToString(), c.cls, c.root, 100, abilities[0])).ToArray();
                 var enemies = new[] { Unit("Slime", StartingClasses.None, 0, 20, abilities[0]), Unit("Bat", StartingClasses.None, 0, 30, abilities[0]) };
-                var world = ScriptableObject.CreateInstance<World>();
-                Serialized.Set(world, "worldId", 1);
-                Serialized.Set(world, "worldName", "Meadow");
-                Serialized.Set(world, "worldPrefab", new GameObject("WorldPrefab"));
-                Serialized.Set(world, "enemyUnitSo", enemies);
-                Serialized.Set(world, "maxEnemySpawn", 30);
-                Serialized.Fill(world);
+                var worlds = new[] { "Meadow", "Caves", "Ruins" }.Select((name, i) =>
+                {
+                    var world = ScriptableObject.CreateInstance<World>();
+                    Serialized.Set(world, "worldId", i + 1);
+                    Serialized.Set(world, "worldName", name);
+                    Serialized.Set(world, "worldPrefab", new GameObject("WorldPrefab"));
+                    Serialized.Set(world, "enemyUnitSo", enemies);
+                    Serialized.Set(world, "maxEnemySpawn", 30);
+                    Serialized.Fill(world);
+                    return world;
+                }).ToArray();
 
                 Serialized.Set(GameState, "abilitySos", abilities.Cast<AbilitySo>().ToList());
                 Serialized.Set(GameState, "enemyUnitSo", enemies);
@@ -171,7 +177,7 @@ namespace Host
                 scene.AddComponent<AnalyticsManager>();
                 Serialized.Set(manager, "maxPlayerSpawn", players.Length);
                 Serialized.Set(manager, "playerUnitSo", players);
-                Serialized.Set(manager, "worlds", new[] { world });
+                Serialized.Set(manager, "worlds", worlds);
                 Serialized.Set(manager, "unitPrefab", UnitPrefab());
                 Serialized.Set(manager, "miscPrefab", MiscPrefab());
                 Serialized.Set(manager, "passiveTreeUIPrefab", PassiveTreeUIPrefab());

@@ -106,7 +106,7 @@ namespace _ValsaDex.Scripts.Steam
 
             foreach (var unlock in _unlockManager.Unlocks)
             {
-                if (unlock.IsUnlocked)
+                if (unlock.Skip)
                 {
                     AchievementCheck(unlock.ID);
                 }

@@ -408,6 +408,10 @@ namespace _ValsaDex.Scripts.Unlocks
 
         public void GiveReward(Unlock unlock)
         {
+            // Set before the reward is handed out, so the achievement check that each reward runs
+            // counts this unlock as earned. Setting it once per reward has no further effect.
+            unlock.SetAllRewarded();
+
             if (specificTreeNode != 0)
             {
                 // First throws if no passive node has this Id, so the reward's node id must exist
@@ -434,10 +438,6 @@ namespace _ValsaDex.Scripts.Unlocks
             {
                 unlock.UnlockManager.RewardThisWorld(worldId, true);
             }
-
-            // This runs once per reward, but setting the flag more than once has no further
-            // effect.
-            unlock.SetAllRewarded();
         }
 
         public string GetInfo(Unlock unlock)
