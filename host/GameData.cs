@@ -86,6 +86,10 @@ namespace Host
                 {
                     Directory.SetCurrentDirectory(scratch);
                     refreshAll.Invoke(asset, null);
+                    // Unity saves the imported asset and the game loads it back, and its serializer
+                    // leaves no serialized string or array of a node null (the start node 1 that the
+                    // import adds has no name and no stat descriptions).
+                    foreach (var node in asset.Nodes) Serialized.Fill(node);
                 }
                 catch (TargetInvocationException e) when (e.InnerException != null)
                 {

@@ -317,7 +317,8 @@ namespace _ValsaDex.Scripts.Scriptable.Components
                 }
             }
             // The root node is added after filtering, so the filters and the dirty check never
-            // remove it. It has Id 1, no incoming links and six fixed outgoing links.
+            // remove it; having no stats, it is clean. It has Id 1, no incoming links and six fixed
+            // outgoing links.
             JsonPassiveNode startingNode = new JsonPassiveNode();
             startingNode.IsMasterRootNode = true;
             startingNode.Id = 1;
@@ -325,7 +326,7 @@ namespace _ValsaDex.Scripts.Scriptable.Components
             startingNode.IsKeystone = true;
             startingNode.OutPassiveNodeIds = new ushort[6] {47062, 15144, 62103, 48828, 55373, 2151};
             startingNode.InPassiveNodeIds = new ushort[0];
-            allNodes.Add(new PassiveNode(startingNode));
+            allNodes.Add(new PassiveNode(startingNode) { IsClean = true });
             nodes     = allNodes;
             
             
