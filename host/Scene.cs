@@ -121,6 +121,23 @@ namespace Host
                 Serialized.Sizes[$"ItemController.itemStats{kind}CraftSlots"] = 3;
                 Serialized.Sizes[$"AbilityController.itemStats{kind}CraftSlots"] = 3;
             }
+            // [items] what the item, ability and currency windows' slots are set to in their prefabs
+            Serialized.Shapes[nameof(InventorySlotUI)] += go => Serialized.Set(go.GetComponent<InventorySlotUI>(), "inventorySlotType", go.name == "currentCraftSlot" ? InventorySlotType.Craft : go.name.StartsWith("currencySlots") ? InventorySlotType.Currency : InventorySlotType.InventoryEquipment);
+            Serialized.Shapes[nameof(EquipmentSlotUI)] += go => Serialized.Set(go.GetComponent<EquipmentSlotUI>(), "equipLocation", (Item.ItemSlot)(1 << (go.name[^1] - '0')));
+            Serialized.Shapes[nameof(AbilitySlotUINew)] += go => Serialized.Set(go.GetComponent<AbilitySlotUINew>(), "equipLocation", (Item.ItemSlot)(1 << (9 + go.name[^1] - '0')));
+            Serialized.Shapes[nameof(InventoryItemStatSlotUI)] += go => ItemStatSlot(go.GetComponent<InventoryItemStatSlotUI>(), go.name);
+            foreach (var list in new[] { "unlockableButtonsLocked", "unlockableButtonsLockedItem", "unlockableButtonsLockedAbility", "unlockableButtonsLockedAbilityStat" }) Serialized.Sizes["CraftOptionManager." + list] = 20;
+        }
+
+        /// <summary>A craft window's stat slot: its kind and its index in the item's groups (prefix 0-2, suffix 3-5, unique 6-8, corrupted 9-11, essence 12-14); the item's own slot has 999.</summary>
+        private static void ItemStatSlot(InventoryItemStatSlotUI slot, string name)
+        {
+            var kinds = new[] { (StatType.Prefix, "Prefix"), (StatType.Suffix, "Suffix"), (StatType.Unique, "Unique"), (StatType.Corrupted, "Corrupted"), (StatType.Essence, "Essence") };
+            var kind = Array.FindIndex(kinds, k => name.StartsWith($"itemStats{k.Item2}CraftSlots"));
+            var index = kind < 0 ? 0 : name[^1] - '0';
+            Serialized.Set(slot, "StatType", kind < 0 ? StatType.Weapon : kinds[kind].Item1);
+            Serialized.Set(slot, "modIndex", index);
+            Serialized.Set(slot, "allModIndex", kind < 0 ? 999 : kind * 3 + index);
         }
 
         private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
@@ -150,6 +167,8 @@ namespace Host
                 };
                 var players = Classes.Select(c => Unit(c.cls.ToString(), c.cls, c.root, 100, abilities[0])).ToArray();
                 var enemies = new[] { Unit("Slime", StartingClasses.None, 0, 20, abilities[0]), Unit("Bat", StartingClasses.None, 0, 30, abilities[0]) };
+                // [items] what the enemies' loot tables hold: the consumables that ConsumableDrop gives out
+                foreach (var enemy in enemies) Serialized.Set(enemy.LootTableSo, "LootTable", new[] { "Currency0", "Currency1", "Currency2", "Currency3" }.Select(id => new LootItem { itemID = id, dropChance = 0.25f }).ToList());
                 var world = ScriptableObject.CreateInstance<World>();
                 Serialized.Set(world, "worldId", 1);
                 Serialized.Set(world, "worldName", "Meadow");
