@@ -125,6 +125,23 @@ namespace Host
             Serialized.Shapes[nameof(SaveSlotUI)] = go => go.GetComponent<SaveSlotUI>().slot = (_ValsaDex.Scripts.Save.ESaveSlot)(Array.IndexOf(new[] { "saveSlotUIOne", "saveSlotUITwo", "saveSlotUIThree" }, go.name) + 1);
             // unlocks: the leaderboard panel's rows
             Serialized.Sizes["LeaderboardUIManager.leaderboardEntries"] = 10;
+            // [items] what the item, ability and currency windows' slots are set to in their prefabs
+            Serialized.Shapes[nameof(InventorySlotUI)] += go => Serialized.Set(go.GetComponent<InventorySlotUI>(), "inventorySlotType", go.name == "currentCraftSlot" ? InventorySlotType.Craft : go.name.StartsWith("currencySlots") ? InventorySlotType.Currency : InventorySlotType.InventoryEquipment);
+            Serialized.Shapes[nameof(EquipmentSlotUI)] += go => Serialized.Set(go.GetComponent<EquipmentSlotUI>(), "equipLocation", (Item.ItemSlot)(1 << (go.name[^1] - '0')));
+            Serialized.Shapes[nameof(AbilitySlotUINew)] += go => Serialized.Set(go.GetComponent<AbilitySlotUINew>(), "equipLocation", (Item.ItemSlot)(1 << (9 + go.name[^1] - '0')));
+            Serialized.Shapes[nameof(InventoryItemStatSlotUI)] += go => ItemStatSlot(go.GetComponent<InventoryItemStatSlotUI>(), go.name);
+            foreach (var list in new[] { "unlockableButtonsLocked", "unlockableButtonsLockedItem", "unlockableButtonsLockedAbility", "unlockableButtonsLockedAbilityStat" }) Serialized.Sizes["CraftOptionManager." + list] = 20;
+        }
+
+        /// <summary>A craft window's stat slot: its kind and its index in the item's groups (prefix 0-2, suffix 3-5, unique 6-8, corrupted 9-11, essence 12-14); the item's own slot has 999.</summary>
+        private static void ItemStatSlot(InventoryItemStatSlotUI slot, string name)
+        {
+            var kinds = new[] { (StatType.Prefix, "Prefix"), (StatType.Suffix, "Suffix"), (StatType.Unique, "Unique"), (StatType.Corrupted, "Corrupted"), (StatType.Essence, "Essence") };
+            var kind = Array.FindIndex(kinds, k => name.StartsWith($"itemStats{k.Item2}CraftSlots"));
+            var index = kind < 0 ? 0 : name[^1] - '0';
+            Serialized.Set(slot, "StatType", kind < 0 ? StatType.Weapon : kinds[kind].Item1);
+            Serialized.Set(slot, "modIndex", index);
+            Serialized.Set(slot, "allModIndex", kind < 0 ? 999 : kind * 3 + index);
         }
 
         private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
@@ -165,6 +182,15 @@ namespace Host
                     Serialized.Fill(world);
                     return world;
                 }).ToArray();
+                // [items] what the enemies' loot tables hold: the consumables that ConsumableDrop gives out
+                foreach (var enemy in enemies) Serialized.Set(enemy.LootTableSo, "LootTable", new[] { "Currency0", "Currency1", "Currency2", "Currency3" }.Select(id => new LootItem { itemID = id, dropChance = 0.25f }).ToList());
+                var world = ScriptableObject.CreateInstance<World>();
+                Serialized.Set(world, "worldId", 1);
+                Serialized.Set(world, "worldName", "Meadow");
+                Serialized.Set(world, "worldPrefab", new GameObject("WorldPrefab"));
+                Serialized.Set(world, "enemyUnitSo", enemies);
+                Serialized.Set(world, "maxEnemySpawn", 30);
+                Serialized.Fill(world);
 
                 Serialized.Set(GameState, "abilitySos", abilities.Cast<AbilitySo>().ToList());
                 Serialized.Set(GameState, "enemyUnitSo", enemies);
