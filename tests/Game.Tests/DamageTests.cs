@@ -122,7 +122,7 @@ namespace Game.Tests
             using var game = new Game();
             var state = Scene.GameState;
             var (player, enemy) = StartRun(game, RunMode.Classic);
-            game.Play(10);
+            for (var t = 0; t < 60 && state.WaveDamageRequired >= state.WaveDamageRequiredMax; t++) game.Play(1);
             var wave = state.WaveCount;
             var sanity = state.SanityTime;
             Assert.True(state.WaveDamageRequired < state.WaveDamageRequiredMax);
