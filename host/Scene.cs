@@ -121,6 +121,11 @@ namespace Host
                 Serialized.Sizes[$"ItemController.itemStats{kind}CraftSlots"] = 3;
                 Serialized.Sizes[$"AbilityController.itemStats{kind}CraftSlots"] = 3;
             }
+            // [progress] the ability slots equipmentSlots0..5 hold Ability1..Ability6; each class has a second skin
+            Serialized.Shapes[nameof(AbilitySlotUINew)] += go => Serialized.Set(go.GetComponent<AbilitySlotUINew>(), "equipLocation",
+                (Item.ItemSlot)((int)Item.ItemSlot.Ability1 << int.Parse(go.name.Substring("equipmentSlots".Length))));
+            Serialized.Sizes["UnitSo.ClassUnits"] = 2;
+            Serialized.Sizes["LevelController.classPickUi"] = 2;
         }
 
         private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
@@ -292,6 +297,10 @@ namespace Host
             Serialized.Set(unit.ClassUnits[0], "classId", "one");
             Serialized.Set(unit.ClassUnits[0], "ClassName", name);
             Serialized.Set(unit.ClassUnits[0], "UnlockableId", "free");
+            Serialized.Set(unit.ClassUnits[1], "classId", "two");
+            Serialized.Set(unit.ClassUnits[1], "ClassName", name + " Veteran");
+            Serialized.Set(unit.ClassUnits[1], "UnlockableId", "free");
+            Serialized.Set(unit.ClassUnits[1], "StatSos", new[] { new StatSo { StatId = "+# to maximum Life", StatValue = 20, StatDescription = "+20 to maximum Life" } });
             Serialized.Set(unit.PlayerLife, "initialMaxValue", life);
             Serialized.Set(unit.PlayerMana, "initialMaxValue", 50f);
             return unit;

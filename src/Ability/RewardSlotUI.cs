@@ -65,9 +65,9 @@ namespace _ValsaDex.Scripts.Ability
         {
             _abilityStatManager = abilityStatManager;
             _rewardResultsArray = rewardResultsArray;
-            buttons[0].GetComponentInChildren<TextMeshProUGUI>().SetText(GetInfo(_rewardResultsArray[0], 1));
-            buttons[1].GetComponentInChildren<TextMeshProUGUI>().SetText(GetInfo(_rewardResultsArray[1], 2));
-            buttons[2].GetComponentInChildren<TextMeshProUGUI>().SetText(GetInfo(_rewardResultsArray[2], 3));
+            buttons[0].GetComponentInChildren<TextMeshProUGUI>(true).SetText(GetInfo(_rewardResultsArray[0], 1));
+            buttons[1].GetComponentInChildren<TextMeshProUGUI>(true).SetText(GetInfo(_rewardResultsArray[1], 2));
+            buttons[2].GetComponentInChildren<TextMeshProUGUI>(true).SetText(GetInfo(_rewardResultsArray[2], 3));
 
             // A type not listed leaves the button visuals as they were while the labels still
             // update.
