@@ -131,6 +131,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AbilitySlotsFiveAndSixOpenOnlyWithTheRewardsOfWorldsFourAndFive()
+        {
+            using var game = new Game();
+            var abilities = game.Get<AbilityController>();
+            var craft = game.Get<CraftOptionManager>();
+            var warrior = game.Get<LevelController>().AttributesToUnitMap[Warrior].unit.AbilityManager;
+            var inventory = Serialized.Get<List<InventorySlotUI>>(abilities, "inventorySlotsPlayer");
+            foreach (var id in new[] { "shuriken", "bubble", "crossbone", "nether" }) craft.RewardThisAbility(id);
+
+            for (var i = 0; i < 4; i++) abilities.OnInventoryEquipmentSlotRightClick(inventory[i]);
+            Assert.Equal("nether", warrior.GetItemInSlot(Item.ItemSlot.Ability1).ID);
+            Assert.Equal("sweep", inventory[0].GetItem().ID);
+            Assert.Null(warrior.GetItemInSlot(Item.ItemSlot.Ability5));
+
+            game.Get<UnlockManager>().RewardThisWorld(4);
+            abilities.OnInventoryEquipmentSlotRightClick(inventory[0]);
+            Assert.Equal("sweep", warrior.GetItemInSlot(Item.ItemSlot.Ability5).ID);
+            Assert.Null(warrior.GetItemInSlot(Item.ItemSlot.Ability6));
+        }
+
+        [Fact]
         public void StatPowerUpBoughtRaisesItsLevelAndTheUnitsStatForGoldAndRefundGivesItBack()
         {
             using var game = new Game();
