@@ -108,10 +108,10 @@ namespace Host
                          ("AbilityController.equipmentSlots", 6), ("AbilityController.equippedAbilityText", 6), ("AbilityController.inventorySlotsPlayer", 20),
                          ("ItemController.equipmentSlots", 9), ("ItemController.inventorySlotsPlayer", 20), ("ItemController.currencySlots", 6),
                          ("CurrencyController.currencySlots", 6), ("ClassPickUI.classStats", 2), ("HudManager.unitInfoUIs", 6),
-                         ("LevelController.classPickUi", 1), ("LevelController.onNoticePerCharacter", 6), ("RunStatController.runStatClasses", 6),
+                         ("LevelController.classPickUi", 2), ("LevelController.onNoticePerCharacter", 6), ("RunStatController.runStatClasses", 6),
                          ("RunStatClassUI.abilityDamage", 6), ("SetupRunController.classSelectButtons", 6), ("TooltipUI.tooltipUIParents", 1),
                          ("UnlockManager.worldClearedStars", 5), ("WorldController.buttonTexts", 5), ("WorldController.worldButtons", 5),
-                         ("PassiveTreeUI.runModeButtons", 4), ("UnitSo.ClassUnits", 1), ("CustomAnimationSo.FrameArray", 1),
+                         ("PassiveTreeUI.runModeButtons", 4), ("UnitSo.ClassUnits", 2), ("CustomAnimationSo.FrameArray", 1),
                          ("IconIdleUIPicker.iconIdleUIs", 6), ("IconIdleUIPicker.iconIdleUIsCharWindow", 6), ("IconIdleUIPicker.iconIdleUIsMainWindow", 6),
                          ("IconIdleUIPicker.classNames", 6), ("UnitInfoUI.iconSpawned", 6)
                      })
@@ -326,6 +326,10 @@ namespace Host
             Serialized.Set(unit.ClassUnits[0], "classId", "one");
             Serialized.Set(unit.ClassUnits[0], "ClassName", name);
             Serialized.Set(unit.ClassUnits[0], "UnlockableId", "free");
+            Serialized.Set(unit.ClassUnits[1], "classId", "two");
+            Serialized.Set(unit.ClassUnits[1], "ClassName", name + " Veteran");
+            Serialized.Set(unit.ClassUnits[1], "UnlockableId", "free");
+            Serialized.Set(unit.ClassUnits[1], "StatSos", new[] { new StatSo { StatId = "+# to maximum Life", StatValue = 20, StatDescription = "+20 to maximum Life" } });
             Serialized.Set(unit.PlayerLife, "initialMaxValue", life);
             Serialized.Set(unit.PlayerMana, "initialMaxValue", 50f);
             return unit;
