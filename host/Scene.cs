@@ -121,6 +121,11 @@ namespace Host
                 Serialized.Sizes[$"ItemController.itemStats{kind}CraftSlots"] = 3;
                 Serialized.Sizes[$"AbilityController.itemStats{kind}CraftSlots"] = 3;
             }
+            // meta (bestiary, challenges, load-outs): the buttons these lists hold
+            Serialized.Sizes["BestiaryManager.unlockableButtonsLockedStat"] = 4;
+            Serialized.Sizes["ChallengeController.challengeButtonUI"] = 1;
+            Serialized.Sizes["LoadOutManager.skillLoadOutButtons"] = 10;
+            Serialized.Shapes[nameof(LoadOutButton)] = go => Part<MouseEnterExitEvents>(go);
         }
 
         private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
@@ -157,6 +162,16 @@ namespace Host
                 Serialized.Set(world, "enemyUnitSo", enemies);
                 Serialized.Set(world, "maxEnemySpawn", 30);
                 Serialized.Fill(world);
+                var enemies2 = new[] { Unit("Ghost", StartingClasses.None, 0, 20, abilities[0]), Unit("Wolf", StartingClasses.None, 0, 30, abilities[0]) };
+                Serialized.Set(enemies2[0], "EnemyType", EnemyType.Cold);
+                Serialized.Set(enemies2[1], "EnemyType", EnemyType.Fire);
+                var world2 = ScriptableObject.CreateInstance<World>();
+                Serialized.Set(world2, "worldId", 2);
+                Serialized.Set(world2, "worldName", "Crypt");
+                Serialized.Set(world2, "worldPrefab", new GameObject("WorldPrefab2"));
+                Serialized.Set(world2, "enemyUnitSo", enemies2);
+                Serialized.Set(world2, "maxEnemySpawn", 30);
+                Serialized.Fill(world2);
 
                 Serialized.Set(GameState, "abilitySos", abilities.Cast<AbilitySo>().ToList());
                 Serialized.Set(GameState, "enemyUnitSo", enemies);
@@ -171,7 +186,7 @@ namespace Host
                 scene.AddComponent<AnalyticsManager>();
                 Serialized.Set(manager, "maxPlayerSpawn", players.Length);
                 Serialized.Set(manager, "playerUnitSo", players);
-                Serialized.Set(manager, "worlds", new[] { world });
+                Serialized.Set(manager, "worlds", new[] { world, world2 });
                 Serialized.Set(manager, "unitPrefab", UnitPrefab());
                 Serialized.Set(manager, "miscPrefab", MiscPrefab());
                 Serialized.Set(manager, "passiveTreeUIPrefab", PassiveTreeUIPrefab());

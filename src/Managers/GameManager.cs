@@ -815,7 +815,7 @@ namespace _ValsaDex.Scripts.Managers
             // The saved manually controlled unit gets the camera if its class is active. Otherwise
             // the first spawned unit does. This needs at least one allocated root node, because
             // rootNodeIds[0] is read directly.
-            if (_passiveTreeUI.ActiveClasses.Contains(_manualControlUnit))
+            if (rootNodeIds.Any(n => n.Id == _manualControlUnit))
             {
                 OnCameraSwitch(_manualControlUnit);
             }
@@ -963,7 +963,7 @@ namespace _ValsaDex.Scripts.Managers
                 }
             }
 
-            if (_passiveTreeUI.ActiveClasses.Contains(_manualControlUnit))
+            if (rootNodeIds.Any(n => n.Id == _manualControlUnit))
             {
                 OnCameraSwitch(_manualControlUnit);
             }

@@ -8,7 +8,7 @@ namespace _ValsaDex.Scripts.Misc
     /// Turns the pointer and selection callbacks of this object into plain events. Left clicks
     /// are not raised here; they come through the object's Button.
     /// </summary>
-    public class MouseEnterExitEvents : MonoBehaviour, IPointerEnterHandler
+    public class MouseEnterExitEvents : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler, ISelectHandler, IDeselectHandler
     {
         public event Action OnMouseEnter;
         public event Action OnMouseExit;
@@ -57,6 +57,18 @@ namespace _ValsaDex.Scripts.Misc
 
             _engaged = false;
             OnMouseExit?.Invoke();
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Right)
+            {
+                RightClick();
+            }
+            else if (eventData.button == PointerEventData.InputButton.Middle)
+            {
+                MiddleClick();
+            }
         }
 
         public void RightClick()

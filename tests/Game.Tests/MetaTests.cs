@@ -1,0 +1,259 @@
+using System.Collections.Generic;
+using System.Linq;
+using _ValsaDex.Scripts.LoadOut;
+using _ValsaDex.Scripts.Managers;
+using _ValsaDex.Scripts.PassiveTree;
+using _ValsaDex.Scripts.Scriptable.World;
+using _ValsaDex.Scripts.UI;
+using Cinemachine;
+using Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MetaTests
+    {
+        [Fact]
+        public void SettingsTakeEffectAndAreTheSameAfterSaveAndLoad()
+        {
+            string saveDir;
+            using (var game = new Game())
+            {
+                saveDir = game.SaveDir;
+                var settings = game.Get<SettingsManager>();
+                var music = Field<AudioSource>(AudioManager.Instance, "runBackgroundMusicSource");
+                Assert.True(music.isPlaying);
+                var life = Life(StartRun(game, 2).First());
+                EndRun(game);
+
+                Field<Slider>(settings, "healthSlider").value = 2;
+                settings.OnHealthSlider(2);
+                Field<TMP_Dropdown>(settings, "musicDropdown").value = 1;
+                settings.OnMusicDropdown(1);
+                Assert.False(music.isPlaying);
+                Assert.Equal(2 * life, Life(StartRun(game, 2).First()), 6);
+                EndRun(game);
+                Assert.False(music.isPlaying);
+
+                Quit(game);
+                Assert.True(Engine.QuitRequested);
+            }
+
+            using (var again = new Game(saveDir))
+            {
+                Assert.Equal(2f, Scene.GameState.HealthScale);
+                Assert.Equal(1, Field<TMP_Dropdown>(again.Get<SettingsManager>(), "musicDropdown").value);
+                Assert.False(Field<AudioSource>(AudioManager.Instance, "runBackgroundMusicSource").isPlaying);
+            }
+        }
+
+        [Fact]
+        public void ATutorialReadStaysRead()
+        {
+            string saveDir;
+            using (var game = new Game())
+            {
+                saveDir = game.SaveDir;
+                var tutorial = game.Get<TutorialManager>();
+                Assert.True(Field<GameObject>(tutorial, "bestiary").activeSelf);
+                tutorial.ReadTutorial(9);
+                Quit(game);
+            }
+
+            using (var again = new Game(saveDir))
+            {
+                var tutorial = again.Get<TutorialManager>();
+                Assert.False(Field<GameObject>(tutorial, "bestiary").activeSelf);
+                Assert.True(Field<GameObject>(tutorial, "sharedTree").activeSelf);
+            }
+        }
+
+        [Fact]
+        public void BestiaryCountsKillsAndChallengesChangeTheRun()
+        {
+            string saveDir;
+            using (var first = new Game())
+            {
+                saveDir = first.SaveDir;
+                first.Get<UnlockManager>().RewardThisWorld(2, true);
+                Quit(first);
+            }
+
+            using var game = new Game(saveDir);
+            var bestiary = game.Get<BestiaryManager>();
+            var challenges = game.Get<ChallengeController>();
+            var ghost = bestiary.Beasts["Ghost"];
+            game.Get<SettingsManager>().OnDamageSlider(0);
+            game.Get<WorldController>().WorldSelection(1);
+            var life = Life(StartRun(game, 2).First());
+            for (var t = 0; t < 60 && ghost.BestiaryStats.regularKills == 0; t++) game.Play(1);
+            EndRun(game);
+            Assert.True(ghost.BestiaryStats.regularKills > 0);
+
+            var gold = challenges.GetGoldMultiplier();
+            Field<ChallengeButtonUI[]>(challenges, "challengeButtonUI")[0].Toggle();
+            Assert.Equal(2.7 * gold, challenges.GetGoldMultiplier(), 4);
+            Assert.Equal("Gold Multiplier: x" + challenges.GetGoldMultiplier().ToString("f2"), Field<TextMeshProUGUI>(challenges, "goldMultiplierBox").text);
+            Assert.Equal(10 * life, Life(StartRun(game, 2).First()), 6);
+            EndRun(game);
+
+            Field<List<UnlockableButton>>(bestiary, "unlockableButtonsLockedStat")[0].OnClick();
+            bestiary.Challenge();
+            game.Get<PassiveTreeUI>().PrepareChallengeRun();
+            game.Play(2);
+            Assert.True(game.Manager.EnemyManager.InChallenge);
+            Assert.All(Alive(game), e => Assert.Same(ghost.Json, e.UnitSo));
+        }
+
+        [Fact]
+        public void LoadOutSavedAndAppliedRestoresTheTreeAndAnEmptyNameIsRefused()
+        {
+            using var game = new Game();
+            var tree = game.Get<PassiveTreeUI>();
+            var loadOuts = game.Get<LoadOutManager>();
+            game.Get<SettingsManager>().OnDamageSlider(0);
+            foreach (var i in new[] { 0, 1, 2, 4, 5 }) game.Get<SetupRunController>().SetClassAsPlayable(i);
+            StartRun(game, 0);
+            for (var t = 0; t < 150 && !game.Logged("Global Level up!"); t++) game.Play(1);
+            EndRun(game);
+            tree.Nodes.First(n => n.PassiveNode.Id == 48828).OnClick();
+            ConfirmationWindowUI.Instance.Confirm();
+            Assert.Contains(48828, tree.GetAllocatedNodes());
+
+            loadOuts.SetLoadOutTypeToTree();
+            var name = Field<TMP_InputField>(loadOuts, "skillInputField");
+            loadOuts.SaveSkillLoadOut();
+            Assert.True(game.Logged("Please add a valid name"));
+            Assert.False(ConfirmationWindowUI.Instance.IsConfirmationUp);
+            name.text = "Might";
+            loadOuts.SaveSkillLoadOut();
+            ConfirmationWindowUI.Instance.Confirm();
+
+            tree.OnClearTreeConfirmation();
+            ConfirmationWindowUI.Instance.Confirm();
+            Assert.DoesNotContain(48828, tree.GetAllocatedNodes());
+            var button = Field<List<LoadOutButton>>(loadOuts, "skillLoadOutButtons")[0];
+            Assert.True(button.gameObject.activeSelf);
+            button.LoadOut();
+            ConfirmationWindowUI.Instance.Confirm();
+            Assert.Contains(48828, tree.GetAllocatedNodes());
+
+            loadOuts.SetLoadOutTypeToRun();
+            name.text = "Classic run";
+            loadOuts.SaveSkillLoadOut();
+            ConfirmationWindowUI.Instance.Confirm();
+            var classes = tree.CurrentClassList;
+            tree.RunModeSelection((int)RunMode.DIY);
+            game.Get<SetupRunController>().SetClassAsPlayable(0);
+            tree.OnClearTreeConfirmation();
+            ConfirmationWindowUI.Instance.Confirm();
+            button.LoadOut();
+            ConfirmationWindowUI.Instance.Confirm();
+            Assert.Equal(RunMode.Classic, tree.CurrentRunMode);
+            Assert.Equal(classes, tree.CurrentClassList);
+            Assert.Contains(48828, tree.GetAllocatedNodes());
+        }
+
+        [Fact]
+        public void SelectingAWorldChangesTheEnemiesOfTheNextRun()
+        {
+            using var game = new Game();
+            var worlds = game.Get<WorldController>();
+            var crypt = Field<World[]>(game.Manager, "worlds")[1];
+            game.Get<UnlockManager>().RewardThisWorld(2, true);
+            Assert.True(Field<Button[]>(worlds, "worldButtons")[1].gameObject.activeSelf);
+
+            worlds.WorldSelection(1);
+            Assert.All(StartRun(game, 2), e => Assert.Contains(e.UnitSo, crypt.enemyUnitSo));
+            Assert.Equal(2, game.Manager.EnemyManager.WorldId);
+        }
+
+        [Fact]
+        public void ARunEventChangesStatsWhileItLasts()
+        {
+            using var game = new Game();
+            var state = Scene.GameState;
+            game.Get<SettingsManager>().OnDamageSlider(0);
+            StartRun(game, 0);
+            var runEvent = state.CurrentEvents.Single();
+            var stat = Field<UnitComponentManager[]>(game.Manager, "_playerUnits").First(u => !u.skip).StatController.StatsDict[runEvent.StatID];
+            var before = stat.baseValue;
+
+            for (var t = 0; t < 70 && state.RunEventActive <= 0; t++) game.Play(1);
+            Assert.True(game.Logged("New Random Phenomenon Active!"));
+            Assert.Equal(before + runEvent.EventRoll, stat.baseValue, 6);
+            Assert.Contains(Alive(game), e => e.isEventBoss);
+
+            for (var t = 0; t < 40 && state.RunEventActive > 0; t++) game.Play(1);
+            Assert.Equal(before, stat.baseValue, 6);
+        }
+
+        [Fact]
+        public void PauseHoldsTheRunAndEndRunAsksThenReturnsToTheMenu()
+        {
+            using var game = new Game();
+            var state = Scene.GameState;
+            var hud = game.Get<HudManager>();
+            var tree = game.Get<PassiveTreeUI>();
+            game.Get<SetupRunController>().SetClassAsPlayable(0);
+            tree.RunModeSelection((int)RunMode.DIY);
+            tree.PrepareRun();
+            game.Play(1);
+
+            hud.RunWindowOpened();
+            var held = state.GameTime;
+            game.Play(1);
+            Assert.Equal(held, state.GameTime);
+            hud.RunWindowClosed();
+            game.Play(1);
+            Assert.True(state.GameTime > held);
+
+            var camera = Field<CinemachineVirtualCamera>(game.Manager, "_vCam");
+            var units = Field<UnitComponentManager[]>(game.Manager, "_playerUnits");
+            Assert.Same(units[3].MyTransform, camera.Follow);
+            hud.SwitchCamera(0);
+            Assert.Same(units[0].MyTransform, camera.Follow);
+
+            hud.EndRun();
+            ConfirmationWindowUI.Instance.Cancel();
+            game.Play(1);
+            Assert.False(game.Manager.InMenu);
+            Assert.False(game.Logged("Run ended!"));
+            hud.EndRun();
+            ConfirmationWindowUI.Instance.Confirm();
+            Assert.True(game.Manager.InMenu);
+            Assert.True(game.Logged("Run ended!"));
+        }
+
+        private static T Field<T>(object target, string name) => Serialized.Get<T>(target, name);
+
+        /// <summary>Starts a classic run from the menu, plays it, and gives the enemies then alive that are not bosses.</summary>
+        private static List<UnitComponentManager> StartRun(Game game, float seconds)
+        {
+            var tree = game.Get<PassiveTreeUI>();
+            tree.RunModeSelection((int)RunMode.Classic);
+            tree.PrepareRun();
+            game.Play(seconds);
+            return Alive(game).Where(e => !e.isBoss && !e.isEventBoss).ToList();
+        }
+
+        private static void EndRun(Game game)
+        {
+            game.Get<HudManager>().EndRun();
+            ConfirmationWindowUI.Instance.Confirm();
+        }
+
+        private static void Quit(Game game)
+        {
+            game.Get<SettingsManager>().ApplicationQuit();
+            ConfirmationWindowUI.Instance.Confirm();
+        }
+
+        private static List<UnitComponentManager> Alive(Game game) => game.Manager.EnemyManager.EnemyUnits.Where(e => !e.skip).ToList();
+
+        private static double Life(UnitComponentManager unit) => unit.StatController.StatsDict["Life"].value;
+    }
+}
