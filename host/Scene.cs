@@ -131,6 +131,11 @@ namespace Host
             Serialized.Shapes[nameof(AbilitySlotUINew)] += go => Serialized.Set(go.GetComponent<AbilitySlotUINew>(), "equipLocation", (Item.ItemSlot)(1 << (9 + go.name[^1] - '0')));
             Serialized.Shapes[nameof(InventoryItemStatSlotUI)] += go => ItemStatSlot(go.GetComponent<InventoryItemStatSlotUI>(), go.name);
             foreach (var list in new[] { "unlockableButtonsLocked", "unlockableButtonsLockedItem", "unlockableButtonsLockedAbility", "unlockableButtonsLockedAbilityStat" }) Serialized.Sizes["CraftOptionManager." + list] = 20;
+            // meta (bestiary, challenges, load-outs): the buttons these lists hold
+            Serialized.Sizes["BestiaryManager.unlockableButtonsLockedStat"] = 4;
+            Serialized.Sizes["ChallengeController.challengeButtonUI"] = 1;
+            Serialized.Sizes["LoadOutManager.skillLoadOutButtons"] = 10;
+            Serialized.Shapes[nameof(LoadOutButton)] = go => Part<MouseEnterExitEvents>(go);
         }
 
         /// <summary>A craft window's stat slot: its kind and its index in the item's groups (prefix 0-2, suffix 3-5, unique 6-8, corrupted 9-11, essence 12-14); the item's own slot has 999.</summary>
@@ -171,26 +176,22 @@ namespace Host
                 };
                 var players = Classes.Select(c => Unit(c.cls.ToString(), c.cls, c.root, 100, abilities[0])).ToArray();
                 var enemies = new[] { Unit("Slime", StartingClasses.None, 0, 20, abilities[0]), Unit("Bat", StartingClasses.None, 0, 30, abilities[0]) };
-                var worlds = new[] { "Meadow", "Caves", "Ruins" }.Select((name, i) =>
+                var enemies2 = new[] { Unit("Ghost", StartingClasses.None, 0, 20, abilities[0]), Unit("Wolf", StartingClasses.None, 0, 30, abilities[0]) };
+                Serialized.Set(enemies2[0], "EnemyType", EnemyType.Cold);
+                Serialized.Set(enemies2[1], "EnemyType", EnemyType.Fire);
+                var worlds = new[] { ("Meadow", enemies), ("Crypt", enemies2), ("Ruins", enemies) }.Select((w, i) =>
                 {
                     var world = ScriptableObject.CreateInstance<World>();
                     Serialized.Set(world, "worldId", i + 1);
-                    Serialized.Set(world, "worldName", name);
-                    Serialized.Set(world, "worldPrefab", new GameObject("WorldPrefab"));
-                    Serialized.Set(world, "enemyUnitSo", enemies);
+                    Serialized.Set(world, "worldName", w.Item1);
+                    Serialized.Set(world, "worldPrefab", new GameObject("WorldPrefab" + (i + 1)));
+                    Serialized.Set(world, "enemyUnitSo", w.Item2);
                     Serialized.Set(world, "maxEnemySpawn", 30);
                     Serialized.Fill(world);
                     return world;
                 }).ToArray();
                 // [items] what the enemies' loot tables hold: the consumables that ConsumableDrop gives out
-                foreach (var enemy in enemies) Serialized.Set(enemy.LootTableSo, "LootTable", new[] { "Currency0", "Currency1", "Currency2", "Currency3" }.Select(id => new LootItem { itemID = id, dropChance = 0.25f }).ToList());
-                var world = ScriptableObject.CreateInstance<World>();
-                Serialized.Set(world, "worldId", 1);
-                Serialized.Set(world, "worldName", "Meadow");
-                Serialized.Set(world, "worldPrefab", new GameObject("WorldPrefab"));
-                Serialized.Set(world, "enemyUnitSo", enemies);
-                Serialized.Set(world, "maxEnemySpawn", 30);
-                Serialized.Fill(world);
+                foreach (var enemy in enemies.Concat(enemies2)) Serialized.Set(enemy.LootTableSo, "LootTable", new[] { "Currency0", "Currency1", "Currency2", "Currency3" }.Select(id => new LootItem { itemID = id, dropChance = 0.25f }).ToList());
 
                 Serialized.Set(GameState, "abilitySos", abilities.Cast<AbilitySo>().ToList());
                 Serialized.Set(GameState, "enemyUnitSo", enemies);
