@@ -1,6 +1,5 @@
 // Start program: loads the game data (data/*.json) into a JsonScriptableObject and runs its own import, as the editor does.
 using System;
-using System.Collections;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -66,12 +65,14 @@ namespace Host
         public static JsonScriptableObject Load(string dataDir, string nodesFile = "nodes.json")
         {
             var asset = ScriptableObject.CreateInstance<JsonScriptableObject>();
-            InitializeSerializedLists(asset);
+            // As in a new asset, no serialized list is null: the import reads abilityStatPerLevel,
+            // which no TextAsset fills.
+            Serialized.Fill(asset);
 
             foreach (var (field, file) in TextAssets)
             {
                 var path = Path.Combine(dataDir, field == "nodesJson" ? nodesFile : file);
-                GetField(field).SetValue(asset, new TextAsset(File.ReadAllText(path)));
+                Serialized.Set(asset, field, new TextAsset(File.ReadAllText(path)));
             }
 
             var refreshAll = typeof(JsonScriptableObject).GetMethod("RefreshAll", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -109,27 +110,6 @@ namespace Host
             }
 
             return asset;
-        }
-
-        /// <summary>
-        /// Unity's serializer never leaves a serialized list null; the import reads
-        /// abilityStatPerLevel, which no TextAsset fills, so the lists start empty as in a new asset.
-        /// </summary>
-        private static void InitializeSerializedLists(JsonScriptableObject asset)
-        {
-            foreach (var field in typeof(JsonScriptableObject).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                var serialized = field.IsPublic || field.GetCustomAttribute<SerializeField>() != null;
-                if (!serialized || field.GetValue(asset) != null) continue;
-                if (!field.FieldType.IsGenericType || !typeof(IList).IsAssignableFrom(field.FieldType)) continue;
-                field.SetValue(asset, Activator.CreateInstance(field.FieldType));
-            }
-        }
-
-        private static FieldInfo GetField(string name)
-        {
-            return typeof(JsonScriptableObject).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)
-                   ?? throw new MissingFieldException(nameof(JsonScriptableObject), name);
         }
     }
 }
