@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using _ValsaDex.Scripts.Managers;
+using _ValsaDex.Scripts.UI;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -42,6 +43,9 @@ namespace Game.Tests
         public void Play(float seconds) => Program.Run(seconds);
 
         public bool Logged(string text) => Log.Exists(l => l.Contains(text));
+
+        /// <summary>The text of the tooltip that the game shows last (its refusal messages among them).</summary>
+        public static string Tooltip() => TooltipUI.Instance.GetComponentInChildren<TooltipUIParent>(true).text.text;
 
         public void Dispose()
         {

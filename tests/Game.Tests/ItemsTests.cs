@@ -88,7 +88,7 @@ namespace Game.Tests
             inventory[1].GetComponent<MouseEnterExitEvents>().RightClick();
             Assert.Equal("UniqueMainHand0", controller.CurrentCharacter.EquipmentManager.GetItemInSlot(Slot.MainHand).ID);
             Assert.Contains(inventory, s => s.GetItem()?.ID == "MainHand0");
-            Assert.Equal("Player Level too low!", Tooltip());
+            Assert.Equal("Player Level too low!", Game.Tooltip());
             Assert.True(stats["Physical Damage"].value < damage);
 
             var abilities = game.Get<AbilityController>();
@@ -303,7 +303,6 @@ namespace Game.Tests
             if (ConfirmationWindowUI.Instance.IsConfirmationUp) ConfirmationWindowUI.Instance.Confirm();
         }
 
-        private static string Tooltip() => Serialized.Get<TooltipUIParent[]>(TooltipUI.Instance, "tooltipUIParents")[0].text.text;
 
         private static List<InventorySlotUI> Slots(UnityEngine.Component controller) => Serialized.Get<List<InventorySlotUI>>(controller, "inventorySlotsPlayer");
 

@@ -70,11 +70,11 @@ namespace Game.Tests
             var unlocks = game.Get<UnlockManager>();
 
             Buy(unlocks, "shuriken");
-            Assert.Equal("Not enough Gold!", Tooltip());
+            Assert.Equal("Not enough Gold!", Game.Tooltip());
 
             Scene.GameState.Gold = 5000;
             Buy(unlocks, "worldTwoUnlock");
-            Assert.Equal("World 1 Must be cleared!", Tooltip());
+            Assert.Equal("World 1 Must be cleared!", Game.Tooltip());
 
             Assert.Equal(5000, Scene.GameState.Gold);
             Assert.DoesNotContain("shuriken", unlocks.AbilitiesRewarded);
@@ -174,7 +174,5 @@ namespace Game.Tests
             unlocks.UpdateInfo(unlocks.Unlocks.First(u => u.ID == id));
             unlocks.OnPurchaseUnlockable();
         }
-
-        private static string Tooltip() => TooltipUI.Instance.GetComponentInChildren<TooltipUIParent>(true).text.text;
     }
 }
