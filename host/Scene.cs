@@ -20,6 +20,7 @@ using _ValsaDex.Scripts.Steam;
 using _ValsaDex.Scripts.UI;
 using Cinemachine;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -89,13 +90,25 @@ namespace Host
                 Children(go, 1);
                 Part<MouseEnterExitEvents>(go.transform.GetChild(0).gameObject);
                 Part<SelectableObject>(go.transform.GetChild(0).gameObject);
+                // the part that shows only for the units in the run
+                Serialized.Set(go.GetComponent<UnitInfoUI>(), "activeUIComponents", new[] { go.transform.GetChild(0).gameObject });
             };
-            Serialized.Shapes[nameof(ButtonOnClickAction)] = go => Part<Button>(go);
+            // a ButtonOnClickAction is what its own button's click calls
+            Serialized.Shapes[nameof(ButtonOnClickAction)] = go =>
+            {
+                Part<Button>(go);
+                UnityEventTools.AddPersistentListener(go.GetComponent<Button>().onClick, go.GetComponent<ButtonOnClickAction>().OnClick);
+            };
+            // input: a window's close button that the cancel key clicks
             Serialized.Shapes[nameof(CancelInput)] = go =>
             {
                 Part<SelectableObject>(go);
+                go.GetComponent<SelectableObject>().isCancelable = true;
                 Part<Button>(go);
             };
+            Serialized.Shapes[nameof(InformationWindowUI)] = go => Serialized.Set(go.GetComponent<InformationWindowUI>(), "window", go);
+            foreach (var field in new[] { "newGameInMenuSelectableObjectDefault", "inMenuSelectableObjectDefault", "inGameSelectableObjectDefault" })
+                Serialized.Shapes["UIController." + field] = go => Part<SelectableObject>(go);
             Serialized.Shapes[nameof(Button)] = go =>
             {
                 Children(go, 4);
@@ -133,7 +146,8 @@ namespace Host
             foreach (var list in new[] { "unlockableButtonsLocked", "unlockableButtonsLockedItem", "unlockableButtonsLockedAbility", "unlockableButtonsLockedAbilityStat" }) Serialized.Sizes["CraftOptionManager." + list] = 20;
             // meta (bestiary, challenges, load-outs): the buttons these lists hold
             Serialized.Sizes["BestiaryManager.unlockableButtonsLockedStat"] = 4;
-            Serialized.Sizes["ChallengeController.challengeButtonUI"] = 1;
+            Serialized.Sizes["ChallengeController.challengeButtonUI"] = Enum.GetValues<ChallengeType>().Length;
+            Serialized.Shapes[nameof(ChallengeButtonUI)] = go => Serialized.Set(go.GetComponent<ChallengeButtonUI>(), "challengeType", (ChallengeType)int.Parse(go.name.Substring("challengeButtonUI".Length)));
             Serialized.Sizes["LoadOutManager.skillLoadOutButtons"] = 10;
             Serialized.Shapes[nameof(LoadOutButton)] = go => Part<MouseEnterExitEvents>(go);
         }
@@ -149,7 +163,10 @@ namespace Host
             Serialized.Set(slot, "allModIndex", kind < 0 ? 999 : kind * 3 + index);
         }
 
-        private static void Part<T>(GameObject go) where T : Component => Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
+        private static void Part<T>(GameObject go) where T : Component
+        {
+            if (go.GetComponent<T>() == null) Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
+        }
 
         private static void Children(GameObject go, int count)
         {
@@ -163,6 +180,8 @@ namespace Host
             try
             {
                 Data = GameData.Load(GameData.DataDir);
+                // the unlock shop: a button for each unlock of the data
+                Serialized.Sizes["UnlockManager.unlockableButtonsLocked"] = Data._unlocksKey.Count;
                 GameState = ScriptableObject.CreateInstance<GameStateSo>();
                 var input = ScriptableObject.CreateInstance<InputReaderSo>();
                 Serialized.Shared.AddRange(new Object[] { GameState, input, Data });
@@ -214,7 +233,9 @@ namespace Host
                 Serialized.Set(manager, "tooltipUIPrefab", TooltipPrefab());
                 Serialized.Set(manager, "globalMessageWindowUIPrefab", Prefab<GlobalMessageManager>("GlobalMessage").gameObject);
                 Serialized.Set(manager, "confirmationMessageWindowUIPrefab", Prefab<ConfirmationWindowUI>("ConfirmationWindow").gameObject);
-                Serialized.Set(manager, "informationMessageWindowUIPrefab", Prefab<InformationWindowUI>("InformationWindow").gameObject);
+                var information = Prefab<InformationWindowUI>("InformationWindow");
+                Part<CancelInput>(Serialized.Get<Button>(information, "closeButton").gameObject);
+                Serialized.Set(manager, "informationMessageWindowUIPrefab", information.gameObject);
                 Serialized.Set(manager, "steamHelper", Prefab<SteamHelper>("SteamHelper").gameObject);
                 Serialized.Set(manager, "damagePopupManager", Prefab<DamagePopupManager>("DamagePopupManager"));
                 Serialized.Fill(manager);
@@ -282,7 +303,56 @@ namespace Host
             components.Add(Serialized.Add(child, typeof(AbilityStatManager)));
             Serialized.Set(root.GetComponent<CharacterPassiveTree>(), "jsonScriptableObject", GameData.Load(GameData.DataDir, "classNodes.json"));
             foreach (var component in components) Serialized.Fill(component);
+            RunStatWindow(root.GetComponent<RunStatController>());
+            MenuNavigation(root);
             return root.GetComponent<PassiveTreeUI>();
+        }
+
+        /// <summary>The run-stat window: its open button shows it and selects its close button, which hides it and which the cancel key clicks.</summary>
+        private static void RunStatWindow(RunStatController runStats)
+        {
+            var window = new GameObject("runStatWindow");
+            window.transform.SetParent(runStats.transform, false);
+            window.SetActive(false);
+            var open = Serialized.Get<ButtonOnClickAction>(runStats, "runStatWindowOpen");
+            var close = Serialized.Get<ButtonOnClickAction>(runStats, "runStatWindowClose");
+            close.transform.SetParent(window.transform, false);
+            Part<CancelInput>(close.gameObject);
+            Serialized.Set(open, "setActiveOnClick", new[] { window });
+            Serialized.Set(open, "setSelectedToThisObj", close.gameObject);
+            Serialized.Set(close, "setInactiveOnClick", new[] { window });
+        }
+
+        /// <summary>
+        /// The menu's neighbours for the arrow keys and stick, in rows: the new-game default and the run mode buttons,
+        /// the menu default and the world buttons, then the start-run button.
+        /// </summary>
+        private static void MenuNavigation(GameObject root)
+        {
+            SelectableObject Selectable(GameObject go)
+            {
+                Part<SelectableObject>(go);
+                return go.GetComponent<SelectableObject>();
+            }
+
+            var ui = root.GetComponent<UIController>();
+            var tree = root.GetComponent<PassiveTreeUI>();
+            var rows = new[]
+            {
+                new[] { Serialized.Get<GameObject>(ui, "newGameInMenuSelectableObjectDefault") }.Concat(Serialized.Get<Button[]>(tree, "runModeButtons").Select(b => b.gameObject)),
+                new[] { Serialized.Get<GameObject>(ui, "inMenuSelectableObjectDefault") }.Concat(Serialized.Get<Button[]>(root.GetComponent<WorldController>(), "worldButtons").Select(b => b.gameObject)),
+                new[] { Serialized.Get<Button>(tree, "startRunButton").gameObject }
+            }.Select(row => row.Select(Selectable).ToArray()).ToArray();
+            for (var r = 0; r < rows.Length; r++)
+            {
+                for (var c = 0; c < rows[r].Length; c++)
+                {
+                    if (c > 0) rows[r][c].left.Add(rows[r][c - 1]);
+                    if (c + 1 < rows[r].Length) rows[r][c].right.Add(rows[r][c + 1]);
+                    if (r > 0) rows[r][c].up.Add(rows[r - 1][Math.Min(c, rows[r - 1].Length - 1)]);
+                    if (r + 1 < rows.Length) rows[r][c].down.Add(rows[r + 1][Math.Min(c, rows[r + 1].Length - 1)]);
+                }
+            }
         }
 
         /// <summary>A projectile ability: aims at the closest target, deals one hit, ends on the hit or after its duration.</summary>

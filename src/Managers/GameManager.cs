@@ -558,8 +558,10 @@ namespace _ValsaDex.Scripts.Managers
                 playerUnit.RunSetup(false);
             }
 
-            StartRun();
+            // Out of the menu before the run starts, so the HUD refreshes during StartRun show
+            // only the units in the run.
             InMenu = false;
+            StartRun();
         }
 
         private void PrepareChallengeRun()
@@ -573,8 +575,10 @@ namespace _ValsaDex.Scripts.Managers
                 playerUnit.RunSetup(false);
             }
 
-            StartRun();
+            // Out of the menu before the run starts, so the HUD refreshes during StartRun show
+            // only the units in the run.
             InMenu = false;
+            StartRun();
         }
 
         private void PrepareMenu()

@@ -16,7 +16,6 @@ namespace _ValsaDex.Scripts.UI
         public static GlobalMessageManager Instance { get; private set; }
 
         [SerializeField] private GlobalMessageUI globalMessageUI;
-        [SerializeField] private float defaultDuration = 3f;
         [SerializeField] private int maxWindows = 5;
 
         // Oldest shown first; a window moves to the end each time it shows a message.
@@ -41,7 +40,7 @@ namespace _ValsaDex.Scripts.UI
         }
 
         /// <summary>
-        /// A duration of 0 or less uses defaultDuration, so every message goes away on its own.
+        /// A duration of 0 or less keeps the message up until it is closed.
         /// </summary>
         public void Show(string message, float duration = 0)
         {
@@ -55,7 +54,7 @@ namespace _ValsaDex.Scripts.UI
             _windows.Remove(window);
             _windows.Add(window);
             window.transform.SetAsLastSibling();
-            window.Show(message, duration > 0 ? duration : defaultDuration);
+            window.Show(message, duration);
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.EventSystems: the current EventSystem's selection and the pointer event types.
+// Stand-in for UnityEngine.EventSystems: the current EventSystem's selection (with its select and deselect events) and the pointer event types.
+using System.Linq;
+
 namespace UnityEngine.EventSystems
 {
     public class BaseEventData
@@ -54,6 +56,21 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+        private bool _selecting;
+
+        /// <summary>Sends OnDeselect to the old selection's active handlers, then OnSelect to the new one's; a selection made while selecting is ignored.</summary>
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            if (_selecting || selected == currentSelectedGameObject) return;
+            _selecting = true;
+            var data = new BaseEventData();
+            foreach (var handler in Handlers<IDeselectHandler>(currentSelectedGameObject)) handler.OnDeselect(data);
+            currentSelectedGameObject = selected;
+            foreach (var handler in Handlers<ISelectHandler>(currentSelectedGameObject)) handler.OnSelect(data);
+            _selecting = false;
+        }
+
+        private static T[] Handlers<T>(GameObject go) =>
+            go == null ? new T[0] : go.components.Where(c => c is T && (c is not Behaviour b || b.isActiveAndEnabled)).Cast<T>().ToArray();
     }
 }

@@ -9,6 +9,8 @@ using Cinemachine;
 using Host;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -94,7 +96,9 @@ namespace Game.Tests
             Assert.True(ghost.BestiaryStats.regularKills > 0);
 
             var gold = challenges.GetGoldMultiplier();
-            Field<ChallengeButtonUI[]>(challenges, "challengeButtonUI")[0].Toggle();
+            var buttons = Field<ChallengeButtonUI[]>(challenges, "challengeButtonUI");
+            Assert.Equal(System.Enum.GetValues<ChallengeType>(), buttons.Select(b => Field<ChallengeType>(b, "challengeType")));
+            buttons[0].Toggle();
             Assert.Equal(2.7 * gold, challenges.GetGoldMultiplier(), 4);
             Assert.Equal("Gold Multiplier: x" + challenges.GetGoldMultiplier().ToString("f2"), Field<TextMeshProUGUI>(challenges, "goldMultiplierBox").text);
             Assert.Equal(10 * life, Life(StartRun(game, 2).First()), 6);
@@ -213,6 +217,9 @@ namespace Game.Tests
 
             var camera = Field<CinemachineVirtualCamera>(game.Manager, "_vCam");
             var units = Field<UnitComponentManager[]>(game.Manager, "_playerUnits");
+            var infos = Field<UnitInfoUI[]>(hud, "unitInfoUIs").Select(i => i.transform.GetChild(0).gameObject.activeSelf);
+            Assert.Equal(units.Select(u => u.PlayedThisRun), infos);
+            Assert.Contains(false, infos);
             Assert.Same(units[3].MyTransform, camera.Follow);
             hud.SwitchCamera(0);
             Assert.Same(units[0].MyTransform, camera.Follow);
@@ -226,9 +233,52 @@ namespace Game.Tests
             ConfirmationWindowUI.Instance.Confirm();
             Assert.True(game.Manager.InMenu);
             Assert.True(game.Logged("Run ended!"));
+            game.Play(5);
+            var ended = Messages().Single(m => Field<TextMeshProUGUI>(m, "text").text == "Run ended!");
+            ended.Hide();
+            game.Play(1);
+            Assert.False(ended.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ArrowKeysMoveTheMenuSelectionAndTheStickShowsTheTreeNodeItReaches()
+        {
+            using var game = new Game();
+            var ui = game.Get<UIController>();
+            var input = game.Manager.GetComponent<PlayerInput>();
+            var modes = Field<Button[]>(game.Get<PassiveTreeUI>(), "runModeButtons");
+            var world = Field<Button[]>(game.Get<WorldController>(), "worldButtons")[0].gameObject;
+            game.Play(1);
+            Assert.Same(Field<GameObject>(ui, "newGameInMenuSelectableObjectDefault"), EventSystem.current.currentSelectedGameObject);
+            input.Perform("Navigate", new Vector2(1, 0));
+            game.Play(Program.Step);
+            Assert.Same(modes[0].gameObject, EventSystem.current.currentSelectedGameObject);
+            input.Perform("Navigate", new Vector2(0, -1));
+            game.Play(Program.Step);
+            Assert.Same(world, EventSystem.current.currentSelectedGameObject);
+            Assert.True(Field<GameObject>(world.GetComponent<SelectableObject>(), "selectImage").activeSelf);
+            Assert.False(Field<GameObject>(modes[0].GetComponent<SelectableObject>(), "selectImage").activeSelf);
+
+            // the stick held toward the node nearest the start until the view snaps onto it
+            var tree = game.Get<PassiveTreeUI>();
+            var view = (RectTransform)tree.TreeContent.transform;
+            Vector2 At(PassiveNodeUI n) => new Vector2(-n.PassiveNode.posX, n.PassiveNode.posY);
+            var target = tree.Nodes.Where(n => n.PassiveNode.Id != 1).OrderBy(n => (At(n) - view.anchoredPosition).magnitude).First();
+            input.currentControlScheme = "Gamepad";
+            tree.TreeContent.InTree();
+            for (var t = 0; t < 90 && EventSystem.current.currentSelectedGameObject != target.gameObject; t++)
+            {
+                input.Perform("Move", (view.anchoredPosition - At(target)).normalized);
+                game.Play(Program.Step);
+            }
+            Assert.Same(target.gameObject, EventSystem.current.currentSelectedGameObject);
+            Assert.Equal(target.PassiveNode.TooltipInfo(), Game.Tooltip());
         }
 
         private static T Field<T>(object target, string name) => Serialized.Get<T>(target, name);
+
+        /// <summary>The global messages on screen.</summary>
+        private static GlobalMessageUI[] Messages() => GlobalMessageManager.Instance.GetComponentsInChildren<GlobalMessageUI>();
 
         /// <summary>Starts a classic run from the menu, plays it, and gives the enemies then alive that are not bosses.</summary>
         private static List<UnitComponentManager> StartRun(Game game, float seconds)

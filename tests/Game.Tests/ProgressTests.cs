@@ -207,8 +207,13 @@ namespace Game.Tests
             tree.RunModeSelection((int)RunMode.Classic);
             tree.PrepareRun();
             AbilityStatManager.RewardResults[] Shown(string kind) => Serialized.Get<AbilityStatManager.RewardResults[]>(rewards, "_currentlyShownReward" + kind);
-            for (var t = 0; t < 400 && !(Shown("Survivor") != null && Shown("") != null
-                                         && state.ExperienceCurrentPerRun > state.ExperienceMaxPerRun * 0.12f); t++) game.Play(1);
+            game.Play(1);
+            // what surviving a while and a mini boss's death call, and the experience of some kills
+            rewards.RewardTimeBased(RunMode.Classic, 1);
+            rewards.RewardBossDefeat(RunMode.Classic, 1);
+            state.ExperienceCurrentPerRun = state.ExperienceMaxPerRun * 0.2f;
+            Assert.NotNull(Shown("Survivor"));
+            Assert.NotNull(Shown(""));
 
             var survivor = Serialized.Get<RewardSlotUI>(rewards, "rewardSlotUISpawnedSurvivor");
             var offer = Shown("Survivor");

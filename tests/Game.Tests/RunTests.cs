@@ -1,6 +1,8 @@
+using _ValsaDex.Scripts.Managers;
 using _ValsaDex.Scripts.PassiveTree;
 using _ValsaDex.Scripts.UI;
 using Host;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Game.Tests
@@ -28,9 +30,9 @@ namespace Game.Tests
             Assert.True(state.GameTime > held);
 
             int kills = 0, wave = 0;
-            for (var t = 0; t < 900 && !game.Logged("Run ended!"); t += 5)
+            for (var t = 0; t < 900 && !game.Logged("Run ended!"); t++)
             {
-                game.Play(5);
+                game.Play(1);
                 kills = System.Math.Max(kills, state.EnemyKills);
                 wave = System.Math.Max(wave, state.WaveCount);
             }
@@ -40,6 +42,10 @@ namespace Game.Tests
             Assert.True(state.Gold > 0);
             Assert.True(state.LevelCurrent > 0);
             Assert.True(game.Logged("Global Level up!"));
+            var window = Serialized.Get<ButtonOnClickAction>(game.Get<RunStatController>(), "runStatWindowClose").transform.parent.gameObject;
+            Assert.True(window.activeSelf);
+            game.Manager.GetComponent<PlayerInput>().Perform("Cancel");
+            Assert.False(window.activeSelf);
 
             game.Play(state.GameOverTime > 0 ? (float)state.GameOverTime + 2 : 2);
             Assert.False(game.Manager.InMenu);

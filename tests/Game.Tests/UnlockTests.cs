@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using _ValsaDex.Scripts.Managers;
 using _ValsaDex.Scripts.PassiveTree;
 using _ValsaDex.Scripts.Steam;
 using _ValsaDex.Scripts.UI;
+using _ValsaDex.Scripts.Unlocks;
 using Host;
 using Steamworks;
 using TMPro;
@@ -31,6 +33,7 @@ namespace Game.Tests
             var tree = game.Get<PassiveTreeUI>();
             unlocks.OnRight(true);
             unlocks.OnLeft(true);
+            Assert.Equal(unlocks.Unlocks.Select(u => u.ID), Buttons(unlocks).Where(b => b.gameObject.activeSelf).Select(b => Serialized.Get<Unlock>(b, "_unlock").ID));
 
             state.Gold = 2700;
             Buy(unlocks, "shuriken");
@@ -168,10 +171,12 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Selects the unlock (its shop button's click) and presses buy.</summary>
+        private static List<UnlockableButton> Buttons(UnlockManager unlocks) => Serialized.Get<List<UnlockableButton>>(unlocks, "unlockableButtonsLocked");
+
+        /// <summary>Clicks the unlock's shop button and presses buy.</summary>
         private static void Buy(UnlockManager unlocks, string id)
         {
-            unlocks.UpdateInfo(unlocks.Unlocks.First(u => u.ID == id));
+            Buttons(unlocks).Single(b => b.gameObject.activeSelf && Serialized.Get<Unlock>(b, "_unlock").ID == id).OnClick();
             unlocks.OnPurchaseUnlockable();
         }
     }
