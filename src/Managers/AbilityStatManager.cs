@@ -306,9 +306,6 @@ namespace _ValsaDex.Scripts.Managers
                 return;
             }
             
-            // The cost is taken before the new stats are fetched, so it is spent even if
-            // GetJsonStatRuntime returns null below.
-            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
             // Boss rerolls pick three recipients at random from the non-skipped units, with
             // replacement, so one unit can appear more than once. This needs at least one unit
             // that is not skipped.
@@ -323,6 +320,7 @@ namespace _ValsaDex.Scripts.Managers
             // same way as the original.
             var resultsWhitelist = GetJsonStatRuntime("damage", rewardResultsArray[0].WorldId);
             if (resultsWhitelist == null) return;
+            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
             var results = new RewardResults[3];
             for (int i = 0; i < results.Length; i++)
             {
@@ -825,10 +823,9 @@ namespace _ValsaDex.Scripts.Managers
                 return;
             }
             
-            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
-            
             var resultsWhitelist = GetJsonStatRuntime("defence", rewardResultsArray[0].WorldId);
             if (resultsWhitelist == null) return;
+            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
             var results = new RewardResults[3];
             for (int i = 0; i < results.Length; i++)
             {
@@ -1006,10 +1003,9 @@ namespace _ValsaDex.Scripts.Managers
                 return;
             }
             
-            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
-            
             var resultsWhitelist = GetJsonStatRuntime("utility", rewardResultsArray[0].WorldId);
             if (resultsWhitelist == null) return;
+            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
             var results = new RewardResults[3];
             for (int i = 0; i < results.Length; i++)
             {
@@ -1183,10 +1179,9 @@ namespace _ValsaDex.Scripts.Managers
                 return;
             }
             
-            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
-            
             var resultsWhitelist = GetJsonStatRuntime("rare", rewardResultsArray[0].WorldId);
             if (resultsWhitelist == null) return;
+            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
             var results = new RewardResults[3];
             for (int i = 0; i < results.Length; i++)
             {
@@ -1466,11 +1461,10 @@ namespace _ValsaDex.Scripts.Managers
                 return;
             }
             
-            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
-
             // Item rerolls pass 100 as the world argument, whatever the original drop's world.
             var items = _craftOptionManager.GetItemDrops(100);
             if (items.Count == 0) return;
+            gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
             var results = new RewardResults[3];
             for (int i = 0; i < results.Length; i++)
             {

@@ -1177,9 +1177,8 @@ namespace _ValsaDex.Scripts.Managers
         {
             if (CurrentCharacter == null)
             {
-                // This passes the class ID as an index into _playerUnits, while Init matches units
-                // by RootNodeID.
-                UpdateCurrentCharacter(_passiveTreeUI.StartingClassID);
+                // This passes the index of the unit whose RootNodeID is the class ID, as Init does.
+                UpdateCurrentCharacter(Array.FindIndex(_playerUnits, x => x.UnitSo.RootNodeID == _passiveTreeUI.StartingClassID));
             }
 
             return CurrentCharacter.EquipmentManager.GetItemInSlot(equipLocation);
@@ -1189,7 +1188,7 @@ namespace _ValsaDex.Scripts.Managers
         {
             if (CurrentCharacter == null)
             {
-                UpdateCurrentCharacter(_passiveTreeUI.StartingClassID);
+                UpdateCurrentCharacter(Array.FindIndex(_playerUnits, x => x.UnitSo.RootNodeID == _passiveTreeUI.StartingClassID));
             }
 
             return CurrentCharacter.EquipmentManager.GetItemsInSlot(equipLocation);

@@ -141,9 +141,9 @@ namespace _ValsaDex.Scripts.Managers
             
             foreach (var node in _passiveTreeUI.PassiveNodes)
             {
-                // Only names absent from dict pass the filter, yet the definition then reads
-                // dict[t], so any passive attribute not already defined makes this throw.
-                foreach (var newStat in from t in node.AttributeName where !dict.ContainsKey(t) && !newDict.ContainsKey(t) select new StatDefinition(t, dict[t].statDefinition, dict[t].displayName, dict[t].spriteName, dict[t].tags, new List<StatModifier>(), new List<StatModifier>()))
+                // Only names absent from dict pass the filter, so the definition is built from the
+                // name alone, with no tags and empty modifier lists.
+                foreach (var newStat in from t in node.AttributeName where !dict.ContainsKey(t) && !newDict.ContainsKey(t) select new StatDefinition(t, t, t, t, new string[0], new List<StatModifier>(), new List<StatModifier>()))
                     newDict.Add(newStat.statDefinitionName, newStat);
             }
             

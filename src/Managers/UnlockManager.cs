@@ -289,8 +289,7 @@ namespace _ValsaDex.Scripts.Managers
 
         /// <summary>
         /// Updates the cleared flag of each requirement and shows a tooltip for each one that
-        /// fails. It is called for every unlock on each slot refresh, so tooltips can appear during
-        /// refreshes, not only on purchase.
+        /// fails. Only a purchase calls it; refreshes use the silent IsAllClearedCheck.
         /// </summary>
         private bool IsAllCleared(Unlock lastSelectedUnlock)
         {
@@ -363,6 +362,7 @@ namespace _ValsaDex.Scripts.Managers
         /// </summary>
         public bool IsAllClearedCheck(Unlock lastSelectedUnlock)
         {
+            if (lastSelectedUnlock.Skip) return true;
             foreach (var requirement in lastSelectedUnlock.Requirements)
             {
                 if (requirement.minClassesUnlocked != 0)
@@ -416,9 +416,9 @@ namespace _ValsaDex.Scripts.Managers
 
             for (int i = 0; i < _unlocks.Count; i++)
             {
-                // The return value is ignored. The call is made only to refresh the requirement
+                // The return value is ignored. The silent check only refreshes the requirement
                 // flags before the button reads them.
-                IsAllCleared(_unlocks[i]);
+                IsAllClearedCheck(_unlocks[i]);
                 foreach (var unlockableButton in unlockableButtonsLocked)
                 {
                     if (!unlockableButton.gameObject.activeSelf)
@@ -757,7 +757,7 @@ namespace _ValsaDex.Scripts.Managers
         {
             for (int i = 0; i < _unlocks.Count; i++)
             {
-                IsAllCleared(_unlocks[i]);
+                IsAllClearedCheck(_unlocks[i]);
             }
 
             _lastSelectedUnlock = unlock;
@@ -1009,7 +1009,7 @@ namespace _ValsaDex.Scripts.Managers
         public bool CanBePurchased(Unlock unlock)
         {
             if (unlock.Skip) return false;
-            return IsAllCleared(unlock);
+            return IsAllClearedCheck(unlock);
         }
 
         /// <summary>

@@ -232,7 +232,7 @@ namespace _ValsaDex.Scripts.Save
         {
             if (slot == ESaveSlot.None)
             {
-                // Picks the first slot, in enum order, that has no Manual save file. If every slot
+                // Picks the first slot, in enum order, that has no Auto save file. If every slot
                 // is taken, currentSaveSlot keeps its previous value.
                 foreach (var saveSlot in Enum.GetValues(typeof(ESaveSlot)))
                 {
@@ -242,7 +242,7 @@ namespace _ValsaDex.Scripts.Save
                         continue;
                     }
 
-                    var doesSaveExist = DoesSaveExist(newSaveSlot, ESaveType.Manual);
+                    var doesSaveExist = DoesSaveExist(newSaveSlot, ESaveType.Auto);
                     if (doesSaveExist) //save taken
                     {
                         continue;

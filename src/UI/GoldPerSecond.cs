@@ -16,7 +16,7 @@ namespace _ValsaDex.Scripts.UI
         [SerializeField] protected FloatValueSo floatValueSoTime;
         [SerializeField] protected TextMeshProUGUI textComponent;
 
-        private int peakGPS = 0;
+        private double peakGPS = 0;
         private int peakWave = 0;
         private double peakTime = 0;
         
@@ -42,11 +42,11 @@ namespace _ValsaDex.Scripts.UI
             // / 60 = 5.
             var gps = floatValueSoGold.RuntimeValue / (floatValueSoTime.RuntimeValue + 1);
             
-            // The comparison is against the truncated int peak. A peak of 5.7 is stored as 5, so a
-            // later 5.2 still counts as higher and overwrites the wave and time.
+            // The peak is kept unrounded, so after 5.7 a later 5.2 does not overwrite the wave and
+            // time.
             if (gps > peakGPS)
             {
-                peakGPS = (int)gps;
+                peakGPS = gps;
                 peakWave = intValueSoWave.RuntimeValue;
                 // The stored time includes the same +1 used in the divisor.
                 peakTime = floatValueSoTime.RuntimeValue + 1;

@@ -180,10 +180,11 @@ namespace _ValsaDex.Scripts.UI
             tooltipUIParents[0].thisRectTransform.localPosition = Vector3.zero;
 
 
+            // The previous timed coroutine is stopped first, so an older timer cannot hide this
+            // tooltip early.
+            if (timedShowing != null) StopCoroutine(timedShowing);
             if (duration > 0)
             {
-                // The previous timed coroutine is not stopped here, so an older timer can still
-                // hide this tooltip early.
                 timedShowing = StartCoroutine(TimedShow(duration));
             }
 
@@ -244,6 +245,7 @@ namespace _ValsaDex.Scripts.UI
                 }
             }
 
+            if (timedShowing != null) StopCoroutine(timedShowing);
             if (duration > 0)
             {
                 timedShowing = StartCoroutine(TimedShow(duration));
@@ -403,6 +405,7 @@ namespace _ValsaDex.Scripts.UI
             thisRectTransform.anchoredPosition = achorPos;
 
 
+            if (timedShowing != null) StopCoroutine(timedShowing);
             if (duration > 0)
             {
                 timedShowing = StartCoroutine(TimedShow(duration));

@@ -39,6 +39,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithNoCurrentCharacterTheItemWindowTakesTheUnitOfTheStartingClass()
+        {
+            using var game = new Game();
+            var controller = game.Get<ItemController>();
+            Serialized.Set(controller, "CurrentCharacter", null);
+            Assert.Equal("MainHand0", controller.GetItemInSlot(Slot.MainHand).ID);
+            Assert.Equal(game.Get<PassiveTreeUI>().StartingClassID, controller.CurrentCharacter.UnitSo.RootNodeID);
+        }
+
+        [Fact]
         public void ARunsDropIsPickedIntoTheInventory()
         {
             using var game = new Game();

@@ -261,5 +261,31 @@ namespace Game.Tests
             Assert.Empty(Serialized.Get<List<AbilityStatManager.RewardResults[]>>(rewards, "_pendingRewardsSurvivor"));
             Assert.Empty(Serialized.Get<List<AbilityStatManager.RewardResults[]>>(rewards, "_pendingRewardsLevel"));
         }
+
+        [Fact]
+        public void ARerollWithNothingToRollKeepsTheExperienceAndTheOffer()
+        {
+            using var game = new Game();
+            var state = Scene.GameState;
+            var rewards = game.Get<AbilityStatManager>();
+            var craft = game.Get<CraftOptionManager>();
+            var tree = game.Get<PassiveTreeUI>();
+            tree.RunModeSelection((int)RunMode.Classic);
+            tree.PrepareRun();
+            game.Play(1);
+            rewards.RewardKillCount(RunMode.Classic, 1);
+            foreach (var stat in craft.JsonStatsRuntime.Values.Where(s => s.ShowInReward && s.Json.tags.Contains("rare")).ToList())
+            {
+                craft.UpdateInfo(stat);
+                craft.EnableDisableRunReward();
+            }
+
+            state.ExperienceCurrentPerRun = state.ExperienceMaxPerRun / 2;
+            var offer = Serialized.Get<AbilityStatManager.RewardResults[]>(rewards, "_currentlyShownRewardKill");
+            Serialized.Get<RewardSlotUI>(rewards, "rewardSlotUISpawnedKill").ReRoll();
+            ConfirmationWindowUI.Instance.Confirm();
+            Assert.Equal(state.ExperienceMaxPerRun / 2, state.ExperienceCurrentPerRun);
+            Assert.Same(offer, Serialized.Get<AbilityStatManager.RewardResults[]>(rewards, "_currentlyShownRewardKill"));
+        }
     }
 }

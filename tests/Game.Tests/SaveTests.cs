@@ -88,6 +88,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANewGameAfterEverySlotFailsToLoadLeavesSlotOneAlone()
+        {
+            string saveDir;
+            using (var game = new Game())
+            {
+                saveDir = game.SaveDir;
+                game.Get<SaveLoadManager>().Save();
+            }
+            var main = Path.Combine(saveDir, "SaveFile_Slot1_Auto.json");
+            File.WriteAllText(main, "damaged");
+            File.WriteAllText(Path.Combine(saveDir, "SaveFile_Slot1_Auto_Backup.json"), "damaged");
+
+            using var again = new Game(saveDir);
+            Assert.True(again.Logged("New Save loaded!"));
+            again.Get<SaveLoadManager>().Save();
+            Assert.Equal("damaged", File.ReadAllText(main));
+            Assert.Equal(ESaveSlot.Slot2, again.Get<SaveLoadManager>().currentSaveSlot);
+        }
+
+        [Fact]
         public void ExportedSlotImportsIntoAnotherSlotAndAGarbledStringIsRefused()
         {
             using var game = new Game();

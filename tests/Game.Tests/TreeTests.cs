@@ -185,6 +185,38 @@ namespace Game.Tests
             Assert.False(Unit(StartingClasses.Warrior).gameObject.activeSelf);
         }
 
+        [Fact]
+        public void ANodeHoveredAfterATimedRefusalKeepsItsTooltipUp()
+        {
+            using var game = new Game();
+            var tree = game.Get<PassiveTreeUI>();
+            Node(tree.Nodes, 15144).OnClick();
+            Assert.Equal("No level points earned yet", Game.Tooltip());
+            game.Play(1);
+            var path = Node(tree.Nodes, 8416);
+            path.GetComponent<MouseEnterExitEvents>().OnPointerEnter(null);
+            game.Play(3);
+            Assert.True(TooltipUI.Instance.gameObject.activeSelf);
+            Assert.Equal(path.PassiveNode.TooltipInfo(), Game.Tooltip());
+        }
+
+        [Fact]
+        public void APassiveAttributeWithNoStatDefinitionOfItsOwnLoads()
+        {
+            new Game().Dispose(); // the game data, loaded once
+            var attributes = Host.Scene.Data.Nodes.First(n => n.Id == 15144).AttributeName;
+            attributes.Add("Test Attribute");
+            try
+            {
+                using var game = new Game();
+                Assert.Equal(0, Stat(StartingClasses.Warrior, "Test Attribute"));
+            }
+            finally
+            {
+                attributes.Remove("Test Attribute");
+            }
+        }
+
         private static void EarnPoints(Game game, PassiveTreeUI tree)
         {
             tree.RunModeSelection((int)RunMode.Classic);

@@ -84,6 +84,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BuyingOneUnlockShowsNoRefusalOfAnotherAndItStaysBought()
+        {
+            using var game = new Game();
+            var unlocks = game.Get<UnlockManager>();
+            var shuriken = unlocks.Unlocks.First(u => u.ID == "shuriken");
+            Scene.GameState.Gold = shuriken.Cost;
+            Buy(unlocks, "shuriken");
+            Assert.Contains("shuriken", unlocks.AbilitiesRewarded);
+            Assert.False(TooltipUI.Instance.gameObject.activeSelf);
+            Assert.True(shuriken.Skip);
+        }
+
+        [Fact]
         public void LeaderboardPanelShowsTheRunsUploadedKillsRanked()
         {
             using var game = new Game();
