@@ -301,6 +301,12 @@ namespace Host
             var child = new GameObject("AbilityStatManager");
             child.transform.SetParent(root.transform, false);
             components.Add(Serialized.Add(child, typeof(AbilityStatManager)));
+            // the HUD's gold-per-second readout, on the run's gold, wave and time
+            var goldPerSecond = new GameObject("GoldPerSecond");
+            goldPerSecond.transform.SetParent(root.transform, false);
+            components.Add(Serialized.Add(goldPerSecond, typeof(GoldPerSecond)));
+            foreach (var (field, value) in new[] { ("floatValueSoGold", "goldSoPerRun"), ("intValueSoWave", "waveCountSo"), ("floatValueSoTime", "gameTimeSo") })
+                Serialized.Set(components[^1], field, Serialized.Get<Object>(GameState, value));
             Serialized.Set(root.GetComponent<CharacterPassiveTree>(), "jsonScriptableObject", GameData.Load(GameData.DataDir, "classNodes.json"));
             foreach (var component in components) Serialized.Fill(component);
             RunStatWindow(root.GetComponent<RunStatController>());

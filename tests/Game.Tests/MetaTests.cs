@@ -280,19 +280,10 @@ namespace Game.Tests
         {
             using var game = new Game();
             var state = Scene.GameState;
-            var readout = new GameObject("Gold per second");
-            readout.SetActive(false);
-            var gps = Serialized.Add(readout, typeof(GoldPerSecond));
-            Serialized.Fill(gps, 1);
-            Serialized.Set(gps, "floatValueSoGold", Field<_ValsaDex.Scripts.Scriptable.Components.FloatValueSo>(state, "goldSoPerRun"));
-            Serialized.Set(gps, "intValueSoWave", Field<_ValsaDex.Scripts.Scriptable.Components.IntValueSo>(state, "waveCountSo"));
-            Serialized.Set(gps, "floatValueSoTime", Field<_ValsaDex.Scripts.Scriptable.Components.FloatValueSo>(state, "gameTimeSo"));
-            readout.SetActive(true);
-
             state.GoldPerRun = 0; // a fresh run: the peaks start again
             (state.WaveCount, state.GameTime, state.GoldPerRun) = (1, 9, 57); // 5.7 gold a second
             (state.WaveCount, state.GameTime, state.GoldPerRun) = (2, 19, 104); // 5.2
-            readout.GetComponent<_ValsaDex.Scripts.Misc.MouseEnterExitEvents>().OnPointerEnter(null);
+            game.Get<GoldPerSecond>().GetComponent<_ValsaDex.Scripts.Misc.MouseEnterExitEvents>().OnPointerEnter(null);
             Assert.Contains("Peak Gold per Second: 6\n\nPeak Gold per Second Wave: 1\n\nPeak Gold per Second Time: 00:10", Game.Tooltip());
         }
 
