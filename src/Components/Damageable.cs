@@ -1041,8 +1041,6 @@ namespace _ValsaDex.Scripts.Components
                 OnDisplayUnitMessage?.Invoke("CULLED", Color.white, _unitSelf);
                 var oldLifeValue = _life.currentValue;
 
-                // Life is set to 0 but SetDead is not called here, so a culled unit stays not-dead
-                // until its next ModifyLife call sees life at or below 0.
                 _life.OverrideCurrentValue(0f);
                 
                 if (!_unitSelf.isEventBoss)
@@ -1053,6 +1051,8 @@ namespace _ValsaDex.Scripts.Components
                 }
                 
                 if (_unitLifeSo != null) _unitLifeSo.RuntimeCurrentValue = _life.currentValue;
+                SetDead();
+                damage.Unit.RunTracker.AddToKills();
             }
         }
 
@@ -1110,6 +1110,7 @@ namespace _ValsaDex.Scripts.Components
 
             CalculateKnockBack(damage);
             CheckCullingStrike(damage);
+            if (_isDead) return true;
 
             // Crits always try ignite, freeze and shock, even with a chance stat of 0. Each of
             // these still passes its own immunity and running-routine checks.

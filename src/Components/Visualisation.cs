@@ -96,11 +96,11 @@ namespace _ValsaDex.Scripts.Components
 
             if (_currentSpeed <= .1f)
             {
-                // Frames reset only on the first switch to idle; these flags are never cleared, so
-                // later switches do not restart the animation.
+                // Frames reset on each switch between idle and running.
                 if (!_wasIdle)
                 {
                     _wasIdle = true;
+                    _wasRunning = false;
                     _idleAnimation.ResetCurrentFrame();
                 }
 
@@ -111,6 +111,7 @@ namespace _ValsaDex.Scripts.Components
             if (!_wasRunning)
             {
                 _wasRunning = true;
+                _wasIdle = false;
                 _runAnimation.ResetCurrentFrame();
             }
 

@@ -460,12 +460,12 @@ namespace _ValsaDex.Scripts.Managers
         }
 
         /// <summary>
-        /// Copies the item through the restoring constructor. Passing a null guid makes the copy
-        /// get a new identity instead of the original's guid.
+        /// Copies the item through the restoring constructor, with its own lists and arrays. Passing
+        /// a null guid makes the copy get a new identity instead of the original's guid.
         /// </summary>
         public AbilityItem Duplicate()
         {
-            return new AbilityItem(jsonItem, rarity, itemLevel, implicitMods, allStats, prefixStats, suffixStats, corruptedStats, essenceStats, null, locked, allSlotsLocked, statLocked, accumulatedGoldCost, isSupport);
+            return new AbilityItem(jsonItem, rarity, itemLevel, implicitMods.ToList(), allStats.ToArray(), prefixStats.ToArray(), suffixStats.ToArray(), corruptedStats.ToArray(), essenceStats.ToArray(), null, locked, allSlotsLocked.ToArray(), statLocked.ToArray(), accumulatedGoldCost, isSupport);
         }
 
         /// <summary>

@@ -484,8 +484,7 @@ namespace _ValsaDex.Scripts.Managers
         
         public void SetAbilityVisualSetting(bool show)
         {
-            // The argument is ignored and Show is always set to true.
-            Show = true;
+            Show = show;
         }
         
         public void SetAbilityVisualAlphaSetting(float abilityAlpha)
@@ -575,58 +574,32 @@ namespace _ValsaDex.Scripts.Managers
             {
                 case Item.ItemSlot.Ability1:
                     PreRunAbilities[0]?.DisableAbilities();
-                    // These guards use Abilities' position. Because the list is compacted,
-                    // Abilities[k] may belong to a different slot than the one being removed.
-                    if (Abilities.Count > 0)
-                    {
-                        Abilities[0]?.DisableAbilities();
-                        UnitSelf.AbilityController.ReturnAbility(Abilities[0]);
-                    }
+                    UnitSelf.AbilityController.ReturnAbility(PreRunAbilities[0]);
                     PreRunAbilities[0] = null;
                     break;
                 case Item.ItemSlot.Ability2:
                     PreRunAbilities[1]?.DisableAbilities();
-                    if (Abilities.Count > 1)
-                    {
-                        Abilities[1]?.DisableAbilities();
-                        UnitSelf.AbilityController.ReturnAbility(Abilities[1]);
-                    }
+                    UnitSelf.AbilityController.ReturnAbility(PreRunAbilities[1]);
                     PreRunAbilities[1] = null;
                     break;
                 case Item.ItemSlot.Ability3:
                     PreRunAbilities[2]?.DisableAbilities();
-                    if (Abilities.Count > 2)
-                    {
-                        Abilities[2]?.DisableAbilities();
-                        UnitSelf.AbilityController.ReturnAbility(Abilities[2]);
-                    }
+                    UnitSelf.AbilityController.ReturnAbility(PreRunAbilities[2]);
                     PreRunAbilities[2] = null;
                     break;
                 case Item.ItemSlot.Ability4:
                     PreRunAbilities[3]?.DisableAbilities();
-                    if (Abilities.Count > 3)
-                    {
-                        Abilities[3]?.DisableAbilities();
-                        UnitSelf.AbilityController.ReturnAbility(Abilities[3]);
-                    }
+                    UnitSelf.AbilityController.ReturnAbility(PreRunAbilities[3]);
                     PreRunAbilities[3] = null;
                     break;
                 case Item.ItemSlot.Ability5:
                     PreRunAbilities[4]?.DisableAbilities();
-                    if (Abilities.Count > 4)
-                    {
-                        Abilities[4]?.DisableAbilities();
-                        UnitSelf.AbilityController.ReturnAbility(Abilities[4]);
-                    }
+                    UnitSelf.AbilityController.ReturnAbility(PreRunAbilities[4]);
                     PreRunAbilities[4] = null;
                     break;
                 case Item.ItemSlot.Ability6:
                     PreRunAbilities[5]?.DisableAbilities();
-                    if (Abilities.Count > 5)
-                    {
-                        Abilities[5]?.DisableAbilities();
-                        UnitSelf.AbilityController.ReturnAbility(Abilities[5]);
-                    }
+                    UnitSelf.AbilityController.ReturnAbility(PreRunAbilities[5]);
                     PreRunAbilities[5] = null;
                     break;
                 default:

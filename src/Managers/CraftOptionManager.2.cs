@@ -498,6 +498,9 @@ namespace _ValsaDex.Scripts.Managers
     private void RemoveModFromParentItem()
     {
         var parentItem = _itemController.GetParentItem();
+        // An equipped item comes off its slot with its old stats; the craft-list refresh below puts
+        // it back, which it does only for an open slot, the only kind that holds a mod.
+        if (parentItem.allSlotsLocked[_lastSelectedStatSlotUI.allModIndex]) _itemController.GetlastSelectedEquipSlot()?.RemoveItems(1);
 
         switch (_lastSelectedStatSlotUI.StatType)
         {
@@ -529,6 +532,7 @@ namespace _ValsaDex.Scripts.Managers
     private void RemoveModFromParentAbility()
     {
         var parentAbility = _abilityController.GetParentItem();
+        if (parentAbility.allSlotsLocked[_lastSelectedStatSlotUI.allModIndex]) _abilityController.GetlastSelectedEquipSlot()?.RemoveItems(1);
 
         switch (_lastSelectedStatSlotUI.StatType)
         {
@@ -611,6 +615,7 @@ namespace _ValsaDex.Scripts.Managers
     private void TryToRaiseRarityItem(double goldCost, int stoneCost)
     {
         var parentItem = _itemController.GetParentItem();
+        _itemController.GetlastSelectedEquipSlot()?.RemoveItems(1);
 
         _gameStateSo.ModifyGold(-goldCost);
         _currencyController.ModifyItemQty("Currency3", -stoneCost);

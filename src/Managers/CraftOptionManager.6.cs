@@ -270,12 +270,11 @@ namespace _ValsaDex.Scripts.Managers
                 item.AddToGoldCost(cost);
                 item.allSlotsLocked[i] = true;
 
-                // After each slot purchase every locked prefix slot is rolled again, including
-                // slots filled on earlier iterations. The cost of each new roll is added again and
-                // deducted again, so a slot filled twice is paid for twice.
+                // After each slot purchase every locked slot that is still empty is filled, so each
+                // slot is filled and paid for once.
                 for (int p = 0; p < item.prefixStats.Length; p++)
                 {
-                    if (item.allSlotsLocked[p])
+                    if (item.allSlotsLocked[p] && item.allStats[p].rolledValue == 0)
                     {
                         // In this pass each group asks for a preferred stat category: damage for
                         // prefixes, resource for suffixes, defence for corrupted and utility for
@@ -303,7 +302,7 @@ namespace _ValsaDex.Scripts.Managers
                 {
                     // Suffix stats start at allStats index 3, so suffix s occupies slot s + 3.
                     var value = 3;
-                    if (item.allSlotsLocked[s + value])
+                    if (item.allSlotsLocked[s + value] && item.allStats[s + value].rolledValue == 0)
                     {
                         var suffix = GetBestStatUnlock(s + value, item, goldToAllocate, "resource");
                         if (suffix.jsonRuntimeStatReference != null)
@@ -323,7 +322,7 @@ namespace _ValsaDex.Scripts.Managers
                     // Corrupted stats start at allStats index 9, so corrupted co occupies slot co
                     // + 9.
                     var value = 9;
-                    if (item.allSlotsLocked[co + value])
+                    if (item.allSlotsLocked[co + value] && item.allStats[co + value].rolledValue == 0)
                     {
                         var corrupted = GetBestStatUnlock(co + value, item, goldToAllocate, "defence");
                         if (corrupted.jsonRuntimeStatReference != null)
@@ -343,7 +342,7 @@ namespace _ValsaDex.Scripts.Managers
                 {
                     // Essence stats start at allStats index 12, so essence e occupies slot e + 12.
                     var value = 12;
-                    if (item.allSlotsLocked[e + value])
+                    if (item.allSlotsLocked[e + value] && item.allStats[e + value].rolledValue == 0)
                     {
                         var essence = GetBestStatUnlock(e + value, item, goldToAllocate, "utility");
                         if (essence.jsonRuntimeStatReference != null)
@@ -535,7 +534,7 @@ namespace _ValsaDex.Scripts.Managers
 
                 for (int p = 0; p < item.prefixStats.Length; p++)
                 {
-                    if (item.allSlotsLocked[p])
+                    if (item.allSlotsLocked[p] && item.allStats[p].rolledValue == 0)
                     {
                         var prefix = GetBestStatUnlock(p, item, goldToAllocate, "damage");
                         if (prefix.jsonRuntimeStatReference != null)
@@ -553,7 +552,7 @@ namespace _ValsaDex.Scripts.Managers
                 for (int s = 0; s < item.suffixStats.Length; s++)
                 {
                     var value = 3;
-                    if (item.allSlotsLocked[s + value])
+                    if (item.allSlotsLocked[s + value] && item.allStats[s + value].rolledValue == 0)
                     {
                         var suffix = GetBestStatUnlock(s + value, item, goldToAllocate, "resource");
                         if (suffix.jsonRuntimeStatReference != null)
@@ -571,7 +570,7 @@ namespace _ValsaDex.Scripts.Managers
                 for (int co = 0; co < item.corruptedStats.Length; co++)
                 {
                     var value = 9;
-                    if (item.allSlotsLocked[co + value])
+                    if (item.allSlotsLocked[co + value] && item.allStats[co + value].rolledValue == 0)
                     {
                         var corrupted = GetBestStatUnlock(co + value, item, goldToAllocate, "defence");
                         if (corrupted.jsonRuntimeStatReference != null)
@@ -590,7 +589,7 @@ namespace _ValsaDex.Scripts.Managers
                 for (int e = 0; e < item.essenceStats.Length; e++)
                 {
                     var value = 12;
-                    if (item.allSlotsLocked[e + value])
+                    if (item.allSlotsLocked[e + value] && item.allStats[e + value].rolledValue == 0)
                     {
                         var essence = GetBestStatUnlock(e + value, item, goldToAllocate, "utility");
                         if (essence.jsonRuntimeStatReference != null)

@@ -528,12 +528,11 @@ namespace _ValsaDex.Scripts.Managers
                 item.AddToGoldCost(goldCost);
                 item.allSlotsLocked[i] = true;
 
-                // This runs once for each slot bought, and it revisits every locked slot each
-                // time; a slot that already holds a stat is rolled again and charged again. For
-                // example, buying slots 0 and 1 rolls slot 0 twice and charges for both rolls.
+                // This runs once for each slot bought and fills only the locked slots still empty,
+                // so a slot that already holds a stat is neither rolled nor charged again.
                 for (int j = 0; j < item.prefixStats.Length; j++)
                 {
-                    if (item.allSlotsLocked[j])
+                    if (item.allSlotsLocked[j] && item.allStats[j].rolledValue == 0)
                     {
                         var statValue = GetBestStatUnlock(j, item, startingGold, "damage");
                         
@@ -561,7 +560,7 @@ namespace _ValsaDex.Scripts.Managers
                 
                 for (int j = 0; j < item.suffixStats.Length; j++)
                 {
-                    if (item.allSlotsLocked[j + suffixIndexModifier])
+                    if (item.allSlotsLocked[j + suffixIndexModifier] && item.allStats[j + suffixIndexModifier].rolledValue == 0)
                     {
                         var statValue = GetBestStatUnlock(j + suffixIndexModifier , item, startingGold, "resource");
                         if (statValue.jsonRuntimeStatReference == null)
@@ -581,7 +580,7 @@ namespace _ValsaDex.Scripts.Managers
                 
                 for (int j = 0; j < item.corruptedStats.Length; j++)
                 {
-                    if (item.allSlotsLocked[j + corruptedModifier])
+                    if (item.allSlotsLocked[j + corruptedModifier] && item.allStats[j + corruptedModifier].rolledValue == 0)
                     {
                         var statValue = GetBestStatUnlock(j + corruptedModifier, item, startingGold, "defence");
                         if (statValue.jsonRuntimeStatReference == null)
@@ -601,7 +600,7 @@ namespace _ValsaDex.Scripts.Managers
                 
                 for (int j = 0; j < item.essenceStats.Length; j++)
                 {
-                    if (item.allSlotsLocked[j + essenceModifier])
+                    if (item.allSlotsLocked[j + essenceModifier] && item.allStats[j + essenceModifier].rolledValue == 0)
                     {
                         var statValue = GetBestStatUnlock(j + essenceModifier, item, startingGold, "utility");
                         if (statValue.jsonRuntimeStatReference == null)

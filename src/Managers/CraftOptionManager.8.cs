@@ -62,12 +62,11 @@ namespace _ValsaDex.Scripts.Managers
                 item.AddToGoldCost(cost);
                 item.allSlotsLocked[i] = true;
 
-                // After each new lock, every locked slot is picked again, including ones filled
-                // after an earlier lock. Each pick writes over the slot and adds its cost again,
-                // so the budget shrinks with every pass.
+                // After each new lock, every locked slot still empty is picked; a slot filled
+                // after an earlier lock keeps its stat and is not paid for again.
                 for (int j = 0; j < item.prefixStats.Length; j++) // add to damage slots
                 {
-                    if (item.allSlotsLocked[j])
+                    if (item.allSlotsLocked[j] && item.allStats[j].rolledValue == 0)
                     {
                         // Each pick is limited by the currency left at that moment. Slots handled
                         // later in the same pass therefore see a smaller budget than earlier ones.
@@ -95,7 +94,7 @@ namespace _ValsaDex.Scripts.Managers
                     // This offset must match the length of the prefix block, or suffix stats land
                     // in the wrong allStats entry.
                     const int plusDamage = 3;
-                    if (item.allSlotsLocked[j + plusDamage])
+                    if (item.allSlotsLocked[j + plusDamage] && item.allStats[j + plusDamage].rolledValue == 0)
                     {
                         var stat = GetBestStatUnlockWithUniques(j + plusDamage, item, currency, "resource");
                         if (stat.jsonRuntimeStatReference != null)
@@ -114,7 +113,7 @@ namespace _ValsaDex.Scripts.Managers
                     // Corrupted stats start at index 9. The typed array and allStats must be
                     // written together so the two stay in step.
                     const int plusDamageResources = 9;
-                    if (item.allSlotsLocked[j + plusDamageResources])
+                    if (item.allSlotsLocked[j + plusDamageResources] && item.allStats[j + plusDamageResources].rolledValue == 0)
                     {
                         var stat = GetBestStatUnlockWithUniques(j + plusDamageResources, item, currency, "defence");
                         if (stat.jsonRuntimeStatReference != null)
@@ -133,7 +132,7 @@ namespace _ValsaDex.Scripts.Managers
                     // Essence stats start at index 12. allSlotsLocked must be at least 12 +
                     // essenceStats.Length long.
                     const int plusDamageResourcesDefense = 12;
-                    if (item.allSlotsLocked[j + plusDamageResourcesDefense])
+                    if (item.allSlotsLocked[j + plusDamageResourcesDefense] && item.allStats[j + plusDamageResourcesDefense].rolledValue == 0)
                     {
                         var stat = GetBestStatUnlockWithUniques(j + plusDamageResourcesDefense, item, currency, "utility");
                         if (stat.jsonRuntimeStatReference != null)

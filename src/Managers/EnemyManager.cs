@@ -304,8 +304,7 @@ namespace _ValsaDex.Scripts.Managers
 			foreach (var unit in _enemyUnits)
 			{
 				unit.StatController.ResetStats();
-				// World stats are stacked onto the freshly reset stats. GoBack only resets them
-				// and does not add world stats again.
+				// World stats are stacked onto the freshly reset stats, here and in GoBack.
 				unit.StatController.AddWorldStats(_world.StatSos);
 			}
 
@@ -363,6 +362,7 @@ namespace _ValsaDex.Scripts.Managers
 			foreach (var unit in _enemyUnits)
 			{
 				unit.StatController.ResetStats();
+				unit.StatController.AddWorldStats(_world.StatSos);
 			}
 
 			for (int i = 0; i < _enemyUnits.Length; i++)
@@ -480,7 +480,8 @@ namespace _ValsaDex.Scripts.Managers
 			spawnedManager.Init(
 				_playerUnits, this);
 			_deathAnimations.Add(spawnedManager);
-			// The new animation is not reset or activated here. Only the enemy is hidden.
+			spawnedManager.ResetDeathAnimation(enemyUnit);
+			spawnedManager.gameObject.SetActive(true);
 			enemyUnit.gameObject.SetActive(false);
 		}
 

@@ -515,24 +515,23 @@ namespace _ValsaDex.Scripts.Managers
 
         /// <summary>
         /// Copy with a new guid (null guid makes the constructor create one) and stats kept
-        /// unrolled. The lists and arrays are shared with this item, so changing a stat or lock
-        /// flag on one changes the other.
+        /// unrolled. The copy gets its own lists and arrays, so crafting one leaves the other as it is.
         /// </summary>
         public EquipmentItem Duplicate()
         {
             return new EquipmentItem(jsonItem, 
                 rarity, 
                 itemLevel, 
-                implicitMods, 
-                allStats, 
-                prefixStats, 
-                suffixStats, 
-                corruptedStats, 
-                essenceStats, 
+                implicitMods.ToList(), 
+                allStats.ToArray(), 
+                prefixStats.ToArray(), 
+                suffixStats.ToArray(), 
+                corruptedStats.ToArray(), 
+                essenceStats.ToArray(), 
                 null,
                 locked, 
-                allSlotsLocked, 
-                statLocked, 
+                allSlotsLocked.ToArray(), 
+                statLocked.ToArray(), 
                 accumulatedGoldCost, 
                 false);
         }

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using _ValsaDex.Scripts.Ability;
+using _ValsaDex.Scripts.Components;
 using _ValsaDex.Scripts.Managers;
 using _ValsaDex.Scripts.PassiveTree;
+using _ValsaDex.Scripts.Scriptable.Abilities;
+using _ValsaDex.Scripts.Scriptable.World;
 using Host;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -10,7 +14,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The damage rules a run rests on, through a started run's own units; and the DIY move and party wipe of a run.</summary>
+    /// <summary>The damage rules a run rests on, through a started run's own units; and the DIY move, kills and party wipe of a run.</summary>
     public class DamageTests
     {
         [Fact]
@@ -140,6 +144,108 @@ namespace Game.Tests
             Assert.False(player.skip || player.Damageable.IsDead);
         }
 
+        [Fact]
+        public void ACulledEnemyIsDeadAndItsKillCounted()
+        {
+            using var game = new Game();
+            var (player, _) = StartRun(game, RunMode.Classic);
+            var enemy = Alive(game).First();
+            var (kills, counted) = (player.RunTracker.Kills, Scene.GameState.EnemyKills);
+            Set(enemy, "Life", 1e6f);
+            enemy.StatController.StatsDict["Life"].OverrideCurrentValue(3e5);
+            Set(player, "Culling Strike", 40);
+
+            // The hit leaves it at about 30% of its life, which a 40% cull takes.
+            Assert.True(enemy.Damageable.TryToDealDamage(Snapshots(player, 1)[0]));
+            Assert.True(enemy.Damageable.IsDead);
+            Assert.Equal(0, enemy.StatController.StatsDict["Life"].currentValue);
+            Assert.Equal(kills + 1, player.RunTracker.Kills);
+            Assert.Equal(counted + 1, Scene.GameState.EnemyKills);
+        }
+
+        [Fact]
+        public void AKillWhileEveryPooledDeathAnimationIsBusyPaysItsGoldAndExperience()
+        {
+            using var game = new Game();
+            var state = Scene.GameState;
+            var (player, _) = StartRun(game, RunMode.Classic);
+            // Every pooled animation is taken, far from the party so none comes free meanwhile.
+            foreach (var busy in Serialized.Get<List<DeathAnimation>>(game.Manager.EnemyManager, "_deathAnimations"))
+            {
+                busy.transform.position = new Vector3(1000, 0, 0);
+                busy.gameObject.SetActive(true);
+            }
+            var enemy = Alive(game).First();
+            enemy.transform.position = player.transform.position;
+            var (gold, exp) = (state.Gold, state.ExperienceCurrentPerRun);
+            var damage = player.StatController.StatsDict["Physical Damage"].baseValue;
+            Set(player, "Physical Damage", 1e6f);
+            var blow = Snapshots(player, 1)[0];
+            Set(player, "Physical Damage", (float)damage);
+
+            Hit(enemy, blow);
+            Assert.True(enemy.Damageable.IsDead);
+            game.Play(1);
+            Assert.True(state.Gold > gold);
+            Assert.True(state.ExperienceCurrentPerRun > exp);
+        }
+
+        [Fact]
+        public void AbilityVisualsOffHidesTheAbilitySprites()
+        {
+            using var game = new Game();
+            game.Get<SettingsManager>().OnAbilityVisualDropdown(1);
+            var (player, _) = StartRun(game, RunMode.Classic);
+            AbilityAction[] Cast() => Engine.SceneObjects.Select(o => o.GetComponent<AbilityAction>()).Where(a => a != null && a.gameObject.activeSelf && a.UnitSelf == player).ToArray();
+            for (var t = 0; t < 60 && Cast().Length == 0; t++) game.Play(1);
+            var shown = Cast();
+            Assert.NotEmpty(shown);
+            Assert.All(shown, a => Assert.False(a.GetComponent<SpriteRenderer>().enabled));
+        }
+
+        [Fact]
+        public void PartyWipeKeepsTheEnemiesWorldStats()
+        {
+            using var game = new Game();
+            game.Get<UnlockManager>().RewardThisWorld(2, true);
+            game.Get<WorldController>().WorldSelection(1);
+            Serialized.Set(Serialized.Get<World[]>(game.Manager, "worlds")[1], "StatSos", new[] { new StatSo { StatId = "+#% to Fire Resistance", StatValue = 25 } });
+            var (player, enemy) = StartRun(game, RunMode.Classic);
+            var enemies = game.Manager.EnemyManager.EnemyUnits;
+            Assert.All(enemies, e => Assert.Equal(25, e.StatController.StatsDict["+#% to Fire Resistance"].value, 3));
+
+            Set(enemy, "Physical Damage", 1e6f);
+            Touch(enemy, player);
+            Assert.True(game.Logged("You still have Sanity! Keep Going!"));
+            Assert.All(enemies, e => Assert.Equal(25, e.StatController.StatsDict["+#% to Fire Resistance"].value, 3));
+        }
+
+        [Fact]
+        public void SwitchingBetweenIdleAndRunningRestartsTheAnimation()
+        {
+            using var game = new Game();
+            StartRun(game, RunMode.DIY);
+            var unit = Players().Single(u => u.Movement.CurrentlySelected);
+            // Sixteen frames of a second each, so a restart is told from a run that went on.
+            var frames = Enumerable.Range(0, 16).Select(_ => new Sprite()).ToArray();
+            foreach (var animation in new[] { unit.GetAnimationSoIdle(), unit.GetAnimationSoRun() })
+            {
+                Serialized.Set(animation, "FrameArray", frames);
+                Serialized.Set(animation, "TotalAnimationTime", 16f);
+            }
+            unit.Visualisation.UpdateUnitVisual();
+            var input = game.Get<PlayerInput>();
+
+            input.Perform("Move", new Vector2(1, 0));
+            game.Play(4);
+            input.Perform("Move", Vector2.zero);
+            game.Play(1);
+            input.Perform("Move", new Vector2(1, 0));
+            game.Play(1.5f);
+            // Restarted, 1.5 s of running is one or two frames in; carried on, it would be three or more.
+            Assert.InRange(Array.IndexOf(frames, unit.Visualisation.SpriteRenderer.sprite), 1, 2);
+        }
+
         /// <summary>Starts a run from the menu; returns the party's first unit and an enemy of the run's pool.</summary>
         private static (UnitComponentManager player, UnitComponentManager enemy) StartRun(Game game, RunMode mode)
         {
@@ -152,6 +258,9 @@ namespace Game.Tests
 
         private static UnitComponentManager[] Players() =>
             Engine.SceneObjects.Select(o => o.GetComponent<UnitComponentManager>()).Where(u => u != null && u.isPlayer).ToArray();
+
+        private static UnitComponentManager[] Alive(Game game) =>
+            game.Manager.EnemyManager.EnemyUnits.Where(u => !u.skip && !u.isBoss && !u.isEventBoss).ToArray();
 
         private static void Set(UnitComponentManager unit, string stat, float value) => unit.StatController.OverrideStats(stat, value);
 

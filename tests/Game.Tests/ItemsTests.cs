@@ -298,11 +298,161 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void CraftingAnEquippedItemChangesTheUnitByExactlyThat()
+        {
+            using var game = new Game();
+            Scene.GameState.Gold = 100000;
+            var controller = game.Get<ItemController>();
+            var craft = game.Get<CraftOptionManager>();
+            var unit = controller.CurrentCharacter;
+            var sword = (EquipmentItem)unit.EquipmentManager.GetItemInSlot(Slot.MainHand);
+            var main = Hover<EquipmentSlotUI>(controller, s => s.EquipLocation == Slot.MainHand);
+            string Unequipped()
+            {
+                controller.OnItemCraftWindowClose();
+                main.GetComponent<MouseEnterExitEvents>().RightClick();
+                var stats = Stats(unit);
+                Slots(controller).First(s => s.GetItem() == sword).GetComponent<MouseEnterExitEvents>().RightClick();
+                main.OnLeftClick();
+                return stats;
+            }
+            var bare = Unequipped();
+
+            // The starter's damage mod comes off, then a rarity stone adds an implicit: each time
+            // the unit without the sword is the same as before.
+            PickFirstPrefix(controller, craft.GetApplicableCrafts);
+            craft.RemoveStatFromItem();
+            Confirm();
+            Assert.Null(sword.prefixStats[0].jsonStatReferenceId);
+            Assert.Equal(bare, Unequipped());
+
+            game.Get<CurrencyController>().OnWorldCleared(1, "Currency3");
+            craft.RaiseItemRarity();
+            Confirm();
+            Assert.Equal(2, sword.implicitMods.Count);
+            Assert.Equal(bare, Unequipped());
+        }
+
+        [Fact]
+        public void RemovingAModFromAnEquippedAbilityKeepsItsOneAbility()
+        {
+            using var game = new Game();
+            Scene.GameState.Gold = 100000;
+            var abilities = game.Get<AbilityController>();
+            var craft = game.Get<CraftOptionManager>();
+            Hover<AbilitySlotUINew>(abilities, s => s.EquipLocation == Slot.Ability1).OnLeftClick();
+            PickFirstPrefix(abilities, craft.GetApplicableCraftsAbility);
+            var (ability, inUse) = (abilities.CurrentCharacter.AbilityManager.PreRunAbilities[0], abilities.AbilitiesInUseCount);
+
+            craft.RemoveStatFromAbility();
+            Confirm();
+            Assert.Same(ability, abilities.CurrentCharacter.AbilityManager.PreRunAbilities[0]);
+            Assert.Equal(inUse, abilities.AbilitiesInUseCount);
+        }
+
+        [Fact]
+        public void UnequippingAnAbilityPastAnEmptySlotReturnsThatSlotsOwnAbility()
+        {
+            using var game = new Game();
+            Buy(game, 500, "shuriken");
+            var abilities = game.Get<AbilityController>();
+            var manager = abilities.CurrentCharacter.AbilityManager;
+            var third = Hover<AbilitySlotUINew>(abilities, s => s.EquipLocation == Slot.Ability3);
+            third.AddItems(Slots(abilities)[0].GetItem(), 1);
+            var (starter, shuriken) = (manager.PreRunAbilities[0], manager.PreRunAbilities[2]);
+            Assert.Equal("shuriken", shuriken.AbilitySo.AbilityID);
+
+            third.GetComponent<MouseEnterExitEvents>().RightClick();
+            Assert.Null(manager.GetItemInSlot(Slot.Ability3));
+            Assert.DoesNotContain(shuriken, abilities.AbilitiesInUse);
+            Assert.Contains(starter, abilities.AbilitiesInUse);
+        }
+
+        [Fact]
+        public void CraftingADuplicateLeavesTheOriginalAsItIs()
+        {
+            using var game = new Game();
+            Scene.GameState.Gold = 100000;
+            var controller = game.Get<ItemController>();
+            var craft = game.Get<CraftOptionManager>();
+            Hover<EquipmentSlotUI>(controller, s => s.EquipLocation == Slot.MainHand).OnLeftClick();
+            var sword = controller.GetParentItem();
+            var mod = sword.prefixStats[0];
+            craft.DuplicateItem();
+            Confirm();
+            controller.OnItemCraftWindowClose();
+
+            var copy = Slots(controller).First(s => s.GetItem() is EquipmentItem e && e != sword);
+            copy.OnLeftClick();
+            PickFirstPrefix(controller, craft.GetApplicableCrafts);
+            craft.RemoveStatFromItem();
+            Confirm();
+            Assert.Null(((EquipmentItem)copy.GetItem()).prefixStats[0].jsonStatReferenceId);
+            Assert.Equal(mod, sword.prefixStats[0]);
+            Assert.Equal(mod, sword.allStats[0]);
+
+            // An ability's copy: a stat slot opened on it stays shut on the original.
+            var abilities = game.Get<AbilityController>();
+            Hover<AbilitySlotUINew>(abilities, s => s.EquipLocation == Slot.Ability1).OnLeftClick();
+            var ability = abilities.GetParentItem();
+            game.Get<CurrencyController>().OnWorldCleared(1, "Currency2");
+            craft.DuplicateAbility();
+            Confirm();
+            abilities.OnItemCraftWindowClose();
+            var abilityCopy = Slots(abilities).First(s => s.GetItem() is AbilityItem a && a != ability);
+            abilityCopy.OnLeftClick();
+            PickFirstPrefix(abilities, craft.GetApplicableCraftsAbility);
+            Assert.True(((AbilityItem)abilityCopy.GetItem()).allSlotsLocked[0]);
+            Assert.False(ability.allSlotsLocked[0]);
+        }
+
+        [Fact]
+        public void ADroppedItemCostsTheSlotsAndStatsItHolds()
+        {
+            using var game = new Game();
+            var craft = game.Get<CraftOptionManager>();
+            var bonus = game.Get<ItemController>().ItemStatTypeSlotBonus;
+            Buy(game, 2000, "shuriken", "bubble");
+            Scene.GameState.GoldMax = 1e7;
+            UnityEngine.Random.InitState(15);
+            var drops = craft.ForceUniqueDrop().Concat(craft.ForceUniqueAbilityDrop()).ToList();
+            while (!drops.Any(d => d is EquipmentItem && d.rarity != Rarity.Unique) || !drops.Any(d => d is AbilityItem && d.rarity != Rarity.Unique))
+                drops.AddRange(craft.GetItemDrops(1));
+
+            // Slots 6 to 8 are never bought for a drop.
+            double Cost(bool[] open, JsonStatValue[] stats) => Enumerable.Range(0, open.Length).Where(i => open[i] && (i < 6 || i > 8)).Sum(i =>
+                bonus.First(b => b.slotIndex == i).Cost + (stats[i].jsonRuntimeStatReference == null ? 0 : stats[i].jsonRuntimeStatReference.CostToOther * stats[i].jsonRuntimeStatReference.GetSlotBonusValue(i)));
+            foreach (var drop in drops)
+            {
+                var (cost, expected) = drop is EquipmentItem e ? (e.accumulatedGoldCost, Cost(e.allSlotsLocked, e.allStats)) : (drop.accumulatedGoldCost, Cost(((AbilityItem)drop).allSlotsLocked, ((AbilityItem)drop).allStats));
+                Assert.True(expected > 0);
+                Assert.Equal(expected, cost, 1e-6);
+            }
+        }
+
         private static void Confirm()
         {
             if (ConfirmationWindowUI.Instance.IsConfirmationUp) ConfirmationWindowUI.Instance.Confirm();
         }
 
+        /// <summary>Points at the window's equipment slot, as the mouse over it does before a click.</summary>
+        private static T Hover<T>(UnityEngine.Component controller, Func<T, bool> at) where T : UnityEngine.Component
+        {
+            var slot = Serialized.Get<List<T>>(controller, "equipmentSlots").First(at);
+            slot.GetComponent<MouseEnterExitEvents>().OnPointerEnter(null);
+            return slot;
+        }
+
+        /// <summary>Picks the craft window's first prefix stat slot, buying it open if it is shut.</summary>
+        private static void PickFirstPrefix(UnityEngine.Component controller, Action applicable)
+        {
+            Serialized.Get<List<InventoryItemStatSlotUI>>(controller, "itemStatsPrefixCraftSlots")[0].OnClick();
+            applicable();
+            Confirm();
+        }
+
+        private static string Stats(UnitComponentManager unit) => string.Join(";", unit.StatController.StatsDict.Select(kv => $"{kv.Key}={kv.Value.value:f4}"));
 
         private static List<InventorySlotUI> Slots(UnityEngine.Component controller) => Serialized.Get<List<InventorySlotUI>>(controller, "inventorySlotsPlayer");
 
