@@ -22,6 +22,7 @@ namespace Game.Tests
             SaveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveDir);
             Debug.Logged += Log.Add;
+            UnityEngine.Random.InitState(1); // the same rolls in every run of a test, so none passes or fails by chance
             Scene.Boot();
             Play(Program.Step);
         }

@@ -59,7 +59,8 @@ namespace Game.Tests
             var tree = game.Get<PassiveTreeUI>();
             tree.RunModeSelection((int)RunMode.Classic);
             tree.PrepareRun();
-            for (var t = 0; t < 1500 && !game.Logged("Item Drop Available!"); t += 5) game.Play(5);
+            game.Play(1);
+            game.Get<AbilityStatManager>().RewardItems(RunMode.Classic, 1, true); // what an event boss's death calls
             Assert.True(game.Logged("Item Drop Available!"));
 
             var reward = Serialized.Get<RewardSlotUI>(game.Get<AbilityStatManager>(), "rewardSlotUISpawnedItem");

@@ -2,6 +2,7 @@ using _ValsaDex.Scripts.Managers;
 using _ValsaDex.Scripts.PassiveTree;
 using _ValsaDex.Scripts.UI;
 using Host;
+using Steamworks;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -12,6 +13,7 @@ namespace Game.Tests
         [Fact]
         public void RunFromMenuKillsWavesLevelsEndsAndStartsTheNext()
         {
+            InMemorySteam.Reset();
             using var game = new Game();
             var state = Scene.GameState;
             var tree = game.Get<PassiveTreeUI>();
@@ -42,10 +44,15 @@ namespace Game.Tests
             Assert.True(state.Gold > 0);
             Assert.True(state.LevelCurrent > 0);
             Assert.True(game.Logged("Global Level up!"));
+            // the new high score's window from the run's level-up, then the run-stat window: cancel closes the newest
+            game.Play(1);
             var window = Serialized.Get<ButtonOnClickAction>(game.Get<RunStatController>(), "runStatWindowClose").transform.parent.gameObject;
+            var highScore = InformationWindowUI.Instance.gameObject;
             Assert.True(window.activeSelf);
+            Assert.True(highScore.activeSelf);
             game.Manager.GetComponent<PlayerInput>().Perform("Cancel");
             Assert.False(window.activeSelf);
+            Assert.True(highScore.activeSelf);
 
             game.Play(state.GameOverTime > 0 ? (float)state.GameOverTime + 2 : 2);
             Assert.False(game.Manager.InMenu);
