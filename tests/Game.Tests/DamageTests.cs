@@ -209,15 +209,24 @@ namespace Game.Tests
             using var game = new Game();
             game.Get<UnlockManager>().RewardThisWorld(2, true);
             game.Get<WorldController>().WorldSelection(1);
-            Serialized.Set(Serialized.Get<World[]>(game.Manager, "worlds")[1], "StatSos", new[] { new StatSo { StatId = "+#% to Fire Resistance", StatValue = 25 } });
-            var (player, enemy) = StartRun(game, RunMode.Classic);
-            var enemies = game.Manager.EnemyManager.EnemyUnits;
-            Assert.All(enemies, e => Assert.Equal(25, e.StatController.StatsDict["+#% to Fire Resistance"].value, 3));
+            // the world asset is shared by every test's scene: its stat is taken off again at the end
+            var crypt = Serialized.Get<World[]>(game.Manager, "worlds")[1];
+            Serialized.Set(crypt, "StatSos", new[] { new StatSo { StatId = "+#% to Fire Resistance", StatValue = 25 } });
+            try
+            {
+                var (player, enemy) = StartRun(game, RunMode.Classic);
+                var enemies = game.Manager.EnemyManager.EnemyUnits;
+                Assert.All(enemies, e => Assert.Equal(25, e.StatController.StatsDict["+#% to Fire Resistance"].value, 3));
 
-            Set(enemy, "Physical Damage", 1e6f);
-            Touch(enemy, player);
-            Assert.True(game.Logged("You still have Sanity! Keep Going!"));
-            Assert.All(enemies, e => Assert.Equal(25, e.StatController.StatsDict["+#% to Fire Resistance"].value, 3));
+                Set(enemy, "Physical Damage", 1e6f);
+                Touch(enemy, player);
+                Assert.True(game.Logged("You still have Sanity! Keep Going!"));
+                Assert.All(enemies, e => Assert.Equal(25, e.StatController.StatsDict["+#% to Fire Resistance"].value, 3));
+            }
+            finally
+            {
+                Serialized.Set(crypt, "StatSos", new StatSo[0]);
+            }
         }
 
         [Fact]
