@@ -102,8 +102,7 @@ namespace Host
             // input: a window's close button that the cancel key clicks
             Serialized.Shapes[nameof(CancelInput)] = go =>
             {
-                Part<SelectableObject>(go);
-                go.GetComponent<SelectableObject>().isCancelable = true;
+                Part<SelectableObject>(go).isCancelable = true;
                 Part<Button>(go);
             };
             Serialized.Shapes[nameof(InformationWindowUI)] = go => Serialized.Set(go.GetComponent<InformationWindowUI>(), "window", go);
@@ -163,9 +162,14 @@ namespace Host
             Serialized.Set(slot, "allModIndex", kind < 0 ? 999 : kind * 3 + index);
         }
 
-        private static void Part<T>(GameObject go) where T : Component
+        /// <summary>The object's component of this type; one is added (with what its prefab holds) where there is none.</summary>
+        private static T Part<T>(GameObject go) where T : Component
         {
-            if (go.GetComponent<T>() == null) Serialized.Fill(Serialized.Add(go, typeof(T)), 1);
+            var part = go.GetComponent<T>();
+            if (part != null) return part;
+            part = (T)Serialized.Add(go, typeof(T));
+            Serialized.Fill(part, 1);
+            return part;
         }
 
         private static void Children(GameObject go, int count)
@@ -304,9 +308,10 @@ namespace Host
             // the HUD's gold-per-second readout, on the run's gold, wave and time
             var goldPerSecond = new GameObject("GoldPerSecond");
             goldPerSecond.transform.SetParent(root.transform, false);
-            components.Add(Serialized.Add(goldPerSecond, typeof(GoldPerSecond)));
+            var readout = Serialized.Add(goldPerSecond, typeof(GoldPerSecond));
             foreach (var (field, value) in new[] { ("floatValueSoGold", "goldSoPerRun"), ("intValueSoWave", "waveCountSo"), ("floatValueSoTime", "gameTimeSo") })
-                Serialized.Set(components[^1], field, Serialized.Get<Object>(GameState, value));
+                Serialized.Set(readout, field, Serialized.Get<Object>(GameState, value));
+            components.Add(readout);
             Serialized.Set(root.GetComponent<CharacterPassiveTree>(), "jsonScriptableObject", GameData.Load(GameData.DataDir, "classNodes.json"));
             foreach (var component in components) Serialized.Fill(component);
             RunStatWindow(root.GetComponent<RunStatController>());
@@ -335,12 +340,6 @@ namespace Host
         /// </summary>
         private static void MenuNavigation(GameObject root)
         {
-            SelectableObject Selectable(GameObject go)
-            {
-                Part<SelectableObject>(go);
-                return go.GetComponent<SelectableObject>();
-            }
-
             var ui = root.GetComponent<UIController>();
             var tree = root.GetComponent<PassiveTreeUI>();
             var rows = new[]
@@ -348,7 +347,7 @@ namespace Host
                 new[] { Serialized.Get<GameObject>(ui, "newGameInMenuSelectableObjectDefault") }.Concat(Serialized.Get<Button[]>(tree, "runModeButtons").Select(b => b.gameObject)),
                 new[] { Serialized.Get<GameObject>(ui, "inMenuSelectableObjectDefault") }.Concat(Serialized.Get<Button[]>(root.GetComponent<WorldController>(), "worldButtons").Select(b => b.gameObject)),
                 new[] { Serialized.Get<Button>(tree, "startRunButton").gameObject }
-            }.Select(row => row.Select(Selectable).ToArray()).ToArray();
+            }.Select(row => row.Select(Part<SelectableObject>).ToArray()).ToArray();
             for (var r = 0; r < rows.Length; r++)
             {
                 for (var c = 0; c < rows[r].Length; c++)
