@@ -497,7 +497,6 @@ namespace _ValsaDex.Scripts.Managers
             PreRunAbilitiesSos.Clear();
             PreRunAbilitiesStats.Clear();
             PreRunAbilitiesStatsReq.Clear();
-            PreRunAbilities = new Ability.Ability[6];
         }
 
         public Item GetItemInSlot(Item.ItemSlot equipLocation)

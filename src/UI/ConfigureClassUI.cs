@@ -133,7 +133,8 @@ namespace _ValsaDex.Scripts.UI
 
         public void ForceLoadOut(PlayerAssignedAbilities loadOutAbilities)
         {
-            // Only the selected player's abilities are cleared. Other characters keep theirs.
+            // Only the selected player's pre-run ability choices are cleared; the abilities of its
+            // equipped items stay. Other characters keep theirs.
             CurrentSelectedPlayer.AbilityManager.ClearAllAbilities(); 
             
             foreach (PlayerAssignedAbilities.AssignedAbilities playerAssignedAbility in loadOutAbilities
@@ -350,8 +351,8 @@ namespace _ValsaDex.Scripts.UI
         }
 
         /// <summary>
-        /// Every character is cleared first, so nothing from the previous setup survives into the
-        /// run loadout.
+        /// Every character's pre-run ability choices are cleared first, so nothing from the previous
+        /// setup survives into the run loadout; the abilities of equipped items stay.
         /// </summary>
         public void ForceRunLoadOut(SaveGameState.LoadOuts.RunLoadOut runLoad)
         {

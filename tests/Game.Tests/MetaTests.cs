@@ -159,6 +159,15 @@ namespace Game.Tests
             Assert.Equal(RunMode.Classic, tree.CurrentRunMode);
             Assert.Equal(classes, tree.CurrentClassList);
             Assert.Contains(48828, tree.GetAllocatedNodes());
+            UnitsHitWithTheirEquippedAbilities(game);
+
+            loadOuts.SetLoadOutTypeToSkills();
+            name.text = "Skills";
+            loadOuts.SaveSkillLoadOut();
+            ConfirmationWindowUI.Instance.Confirm();
+            button.LoadOut();
+            ConfirmationWindowUI.Instance.Confirm();
+            UnitsHitWithTheirEquippedAbilities(game);
         }
 
         [Fact]
@@ -300,6 +309,21 @@ namespace Game.Tests
             tree.PrepareRun();
             game.Play(seconds);
             return Alive(game).Where(e => !e.isBoss && !e.isEventBoss).ToList();
+        }
+
+        /// <summary>Starts a run and checks that each unit in it has the abilities of its equipped ability items and hits with them.</summary>
+        private static void UnitsHitWithTheirEquippedAbilities(Game game)
+        {
+            StartRun(game, 0);
+            var units = Field<UnitComponentManager[]>(game.Manager, "_playerUnits").Where(u => !u.skip).ToList();
+            for (var t = 0; t < 30 && units.Any(u => u.RunTracker.DamageDealt <= 0); t++) game.Play(1);
+            Assert.All(units, u =>
+            {
+                var equipped = u.AbilityManager.EquippedItems.Where(kv => kv.Key <= Item.ItemSlot.Ability6).Select(kv => kv.Value.ID);
+                Assert.Equal(equipped.OrderBy(id => id), u.AbilityManager.Abilities.Select(a => a.AbilitySo.AbilityID).OrderBy(id => id));
+                Assert.Contains(u.RunTracker.AbilityDamageDealt.Keys, u.AbilityManager.Abilities.Contains);
+            });
+            EndRun(game);
         }
 
         private static void EndRun(Game game)
