@@ -95,10 +95,7 @@ namespace Host
             };
             // a ButtonOnClickAction is what its own button's click calls
             Serialized.Shapes[nameof(ButtonOnClickAction)] = go =>
-            {
-                Part<Button>(go);
-                UnityEventTools.AddPersistentListener(go.GetComponent<Button>().onClick, go.GetComponent<ButtonOnClickAction>().OnClick);
-            };
+                UnityEventTools.AddPersistentListener(Part<Button>(go).onClick, go.GetComponent<ButtonOnClickAction>().OnClick);
             // input: a window's close button that the cancel key clicks
             Serialized.Shapes[nameof(CancelInput)] = go =>
             {
