@@ -302,8 +302,8 @@ namespace _ValsaDex.Scripts.Ability
 
         public void TryToDealDamageToPlayer(UnitComponentManager playerUnit, float gameTime)
         {
-            // GameTime is forced to 0 here, and the gameTime argument is never read.
-            _damage.GameTime = 0;
+            // GameTime is taken from the gameTime argument.
+            _damage.GameTime = gameTime;
             _damage.IsBoss = UnitSelf.isBoss;
             for (var i = 0; i < _damage.HitCount; i++)
             {

@@ -48,6 +48,8 @@ namespace Game.Tests
             Set(enemy, "Physical Damage", 100);
             var full = Touch(enemy, player);
             Assert.True(full > 0);
+            // the run's time strengthens an enemy's hit: 1.4 times after 100 seconds in world 1
+            Assert.Equal(1.4 * full, Shown(player, () => enemy.AbilityAction.TryToDealDamageToPlayer(player, 100)), 3);
 
             Set(player, "+#% to Physical Resistance", 60);
             Assert.Equal(0.4 * full, Touch(enemy, player), 3);
