@@ -9,13 +9,20 @@ namespace _ValsaDex.Scripts.Components
 
         [SerializeField] private Animator animator;
 
+        private float baseFontSize;
+        private bool baseFontSizeSet;
+
         public void Init(string textToDisplay, Color color, float size = 1)
         {
             text.text = textToDisplay;
             text.color = color;
-            // Multiplies the current font size, so repeated Init calls compound: size 2 twice
-            // gives four times.
-            text.fontSize *= size;
+            // Scales the original font size, so repeated Init calls do not compound.
+            if (!baseFontSizeSet)
+            {
+                baseFontSize = text.fontSize;
+                baseFontSizeSet = true;
+            }
+            text.fontSize = baseFontSize * size;
             animator.Play("DamageText");
         }
 
