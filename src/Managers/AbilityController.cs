@@ -189,6 +189,7 @@ namespace _ValsaDex.Scripts.Managers
         public void OnEquipmentSlotLeftClick(ValsaDexStats.AbilitySlotUINew equipmentSlotUI)
         {
             _lastEquipmentSlotUICraft = equipmentSlotUI;
+            _lastInventorySlotUICraft = null;
             if (equipmentSlotUI.GetItem() is not AbilityItem item) return;
             _inventorySlots[0].item = item;
             _inventorySlots[0].number = 1;
@@ -572,6 +573,7 @@ namespace _ValsaDex.Scripts.Managers
         public void OnInventorySlotLeftClick(InventorySlotUI inventorySlotUI)
         {
             _lastInventorySlotUICraft = inventorySlotUI;
+            _lastEquipmentSlotUICraft = null;
             if (inventorySlotUI.GetItem() is not AbilityItem item) return;
             _inventorySlots[0].item = item;
             _inventorySlots[0].number = 1;
@@ -786,10 +788,9 @@ namespace _ValsaDex.Scripts.Managers
             {
                 if (_inventorySlots[i].item != null)
                 {
-                    // These are the same slot objects that are overwritten below. The code works
-                    // only because each slot's item and number are read into newOrder before that
-                    // slot is written, which holds because ToArray captures references and reads
-                    // happen at matching or later indexes.
+                    // InventorySlot is a struct, so these are copies of each slot's item and number,
+                    // and the slots can be overwritten below without changing the values still to
+                    // be read.
                     tempInventorySlots.Add(_inventorySlots[i]);
                 }
             }

@@ -349,9 +349,12 @@ namespace Game.Tests
         public void RemovingAModFromAnEquippedAbilityKeepsItsOneAbility()
         {
             using var game = new Game();
-            Scene.GameState.Gold = 100000;
+            Buy(game, 100000, "shuriken");
             var abilities = game.Get<AbilityController>();
             var craft = game.Get<CraftOptionManager>();
+            // an ability in the inventory picked first: the craft on the equipped one leaves it there
+            var held = Slots(abilities)[0].GetItem();
+            Slots(abilities)[0].OnLeftClick();
             Hover<AbilitySlotUINew>(abilities, s => s.EquipLocation == Slot.Ability1).OnLeftClick();
             PickFirstPrefix(abilities, craft.GetApplicableCraftsAbility);
             var (ability, inUse) = (abilities.CurrentCharacter.AbilityManager.PreRunAbilities[0], abilities.AbilitiesInUseCount);
@@ -360,6 +363,7 @@ namespace Game.Tests
             Confirm();
             Assert.Same(ability, abilities.CurrentCharacter.AbilityManager.PreRunAbilities[0]);
             Assert.Equal(inUse, abilities.AbilitiesInUseCount);
+            Assert.Same(held, Slots(abilities)[0].GetItem());
         }
 
         [Fact]
