@@ -194,6 +194,8 @@ namespace _ValsaDex.Scripts.Managers
                 EventSystem.current.SetSelectedGameObject(null);
                 EventSystem.current.SetSelectedGameObject(OpenItemButton.gameObject);
             }
+
+            OnRewardWindowOpened();
         }
 
         /// <summary>

@@ -224,6 +224,16 @@ namespace Game.Tests
             game.Play(1);
             Assert.True(state.GameTime > held);
 
+            // a level-up offer's window holds a DIY run until cancel closes it
+            game.Get<AbilityStatManager>().RewardLevelUpPerRun(RunMode.DIY, 1);
+            game.Play(1);
+            held = state.GameTime;
+            game.Play(1);
+            Assert.Equal(held, state.GameTime);
+            game.Manager.GetComponent<PlayerInput>().Perform("Cancel");
+            game.Play(1);
+            Assert.True(state.GameTime > held);
+
             var camera = Field<CinemachineVirtualCamera>(game.Manager, "_vCam");
             var units = Field<UnitComponentManager[]>(game.Manager, "_playerUnits");
             var infos = Field<UnitInfoUI[]>(hud, "unitInfoUIs").Select(i => i.transform.GetChild(0).gameObject.activeSelf);
