@@ -56,7 +56,8 @@ namespace _ValsaDex.Scripts.Managers
         _itemController.UpdateCraftStatsSlots(true);
 
         // The info panel shows the current stats through the first applicable unlock.
-        unlockableInfoItem.UpdateCurrentStatInfo(_jsonItemApplicable[0].CurrentStatInfo());
+        if (_jsonItemApplicable.Count > 0)
+            unlockableInfoItem.UpdateCurrentStatInfo(_jsonItemApplicable[0].CurrentStatInfo());
         unlockableInfoItem.UpdateCurrentEquipmentIcon(_lastSelectedParentItem);
 
         unlockableCraftsItem.gameObject.SetActive(true);
@@ -103,7 +104,8 @@ namespace _ValsaDex.Scripts.Managers
 
         UpdateUIAbilitySlots();
         _abilityController.UpdateCraftStatsSlots(true);
-        unlockableInfoAbility.UpdateCurrentStatInfo(_jsonAbilityApplicable[0].CurrentStatInfo());
+        if (_jsonAbilityApplicable.Count > 0)
+            unlockableInfoAbility.UpdateCurrentStatInfo(_jsonAbilityApplicable[0].CurrentStatInfo());
         unlockableInfoAbility.UpdateCurrentAbilityIcon(_lastSelectedParentAbility);
 
         unlockableCraftsAbility.gameObject.SetActive(true);
