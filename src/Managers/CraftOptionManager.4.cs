@@ -319,10 +319,9 @@ namespace _ValsaDex.Scripts.Managers
         /// </summary>
         public void LockItemStat()
         {
-            if (_itemController.GetlastSelectedEquipSlot() != null)
+            if (_itemController.GetlastSelectedEquipSlot() != null && _itemController.GetlastSelectedEquipSlot().GetItem() != null)
             {
-                // Unlike LockItem, this reads GetItem() without a null check, so a slot with no
-                // item throws here.
+                // Like LockItem, a slot with no item is skipped.
                 if (_itemController.GetlastSelectedEquipSlot().GetItem().locked)
                 {
                     TooltipUI.Instance.Show("Item is locked", 2f);
@@ -337,7 +336,7 @@ namespace _ValsaDex.Scripts.Managers
                     TooltipUI.Instance.Show(equipmentItem.statLocked[_lastSelectedStatSlotUI.allModIndex] ? "Stat is locked" : "Stat is not locked", 2f);
                 }
             }
-            if (_itemController.GetlastSelectedInvSlot() != null)
+            if (_itemController.GetlastSelectedInvSlot() != null && _itemController.GetlastSelectedInvSlot().GetItem() != null)
             {
                 if (_itemController.GetlastSelectedInvSlot().GetItem().locked)
                 {
@@ -429,7 +428,7 @@ namespace _ValsaDex.Scripts.Managers
 
         public void LockAbilityStat()
         {
-            if (_abilityController.GetlastSelectedEquipSlot() != null)
+            if (_abilityController.GetlastSelectedEquipSlot() != null && _abilityController.GetlastSelectedEquipSlot().GetItem() != null)
             {
                 if (_abilityController.GetlastSelectedEquipSlot().GetItem().locked)
                 {
@@ -445,7 +444,7 @@ namespace _ValsaDex.Scripts.Managers
                     TooltipUI.Instance.Show(abilityItem.statLocked[_lastSelectedStatSlotUI.allModIndex] ? "Stat is locked" : "Stat is not locked", 2f);
                 }
             }
-            if (_abilityController.GetlastSelectedInvSlot() != null)
+            if (_abilityController.GetlastSelectedInvSlot() != null && _abilityController.GetlastSelectedInvSlot().GetItem() != null)
             {
                 if (_abilityController.GetlastSelectedInvSlot().GetItem().locked)
                 {
