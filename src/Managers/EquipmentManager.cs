@@ -35,6 +35,12 @@ namespace _ValsaDex.Scripts.Managers
         /// </summary>
         public void AddItem(Item.ItemSlot slot, Item item)
         {
+            if (_statsAdded.Contains(slot) && EquippedItems.TryGetValue(slot, out Item oldItem) && oldItem is EquipmentItem oldEquipment)
+            {
+                _statsAdded.Remove(slot);
+                _statsAddedId.Remove(oldEquipment.guid);
+                _unitSelf.StatController.RemoveEquipmentItemStats(oldEquipment);
+            }
             EquippedItems[slot] = item;
             if(CheckRequirements(item) == false)
             {
