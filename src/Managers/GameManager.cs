@@ -139,6 +139,10 @@ namespace _ValsaDex.Scripts.Managers
                 Application.targetFrameRate = 180;
                 Screen.sleepTimeout = SleepTimeout.NeverSleep;
                 _nodesToAward = new List<PassiveNode>();
+                foreach (var characterNodes in _characterNodesToAllocate.Values)
+                {
+                    characterNodes.Clear();
+                }
                 
                 // The loop runs over worlds.Length, which assumes _world was built in OnGameStart
                 // with that same length.
