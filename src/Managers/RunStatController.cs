@@ -22,8 +22,8 @@ namespace _ValsaDex.Scripts.Managers
         {
             _players = unitComponentManagers;
             _gameStateSo = gameStateSo;
-            // Subscribed in Init and never removed, so calling Init twice makes each handler fire
-            // twice.
+            // Subscribed in Init and removed only at destroy, so calling Init twice makes each
+            // handler fire twice.
             _gameStateSo.GoldSo.OnValueChanged += UpdateGoldRunStat;
             _challengeController = challengeController;
             _levelController = levelController;
@@ -37,6 +37,17 @@ namespace _ValsaDex.Scripts.Managers
             for (var i = 0; i < runStatClasses.Length; i++)
             {
                 runStatClasses[i].RunStart(_players[i].RunTracker);
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (_gameStateSo != null) _gameStateSo.GoldSo.OnValueChanged -= UpdateGoldRunStat;
+            if (_players == null) return;
+            foreach (var unitComponentManager in _players)
+            {
+                if (unitComponentManager == null) continue;
+                unitComponentManager.RunTracker.OnDamageDealt -= DamageDealt;
             }
         }
 
