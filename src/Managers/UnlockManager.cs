@@ -491,7 +491,8 @@ namespace _ValsaDex.Scripts.Managers
                             // Rewards are checked after each cleared requirement, so an unlock
                             // pays out within the same second its last requirement clears.
                             CheckRewards();
-                        }else if (requirement.timeAliveWithUnit == 0 && requirement.timeAlive <= _gameStateSo.GameTime && requirement.worldId != 0)
+                        }else if (requirement.timeAliveWithUnit == 0 && requirement.timeAlive <= _gameStateSo.GameTime && requirement.worldId != 0 &&
+                                  requirement.worldId == _worldController.CurrentWorld.worldId)
                         {
                             requirement.ClearWorldId();
                             requirement.ClearTimeAlive();
@@ -707,9 +708,9 @@ namespace _ValsaDex.Scripts.Managers
             
             if (saveLoadManager.SavedState.header.BuildNumber < 15)
             {
-               // Both properties now hold the same list object, so adding to one adds to the
-               // other.
-               WorldCleared = WorldRewarded;
+               // WorldCleared starts as a copy of WorldRewarded, so worlds unlocked later are not
+               // marked cleared.
+               WorldCleared = new List<int>(WorldRewarded);
             }
         }
 
