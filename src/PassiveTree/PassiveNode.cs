@@ -91,10 +91,9 @@ namespace _ValsaDex.Scripts.PassiveTree
         }
 
         /// <summary>
-        /// Each description adds one name but one value per number in it, or a single 1 when it has
-        /// none. "Adds 3 to 7 Fire Damage" gives the name "Adds # to # Fire Damage" and the values
-        /// 3 and 7, so names and values share indices only while each description holds at most one
-        /// number.
+        /// Each description adds one name and one value: its first number, or a single 1 when it has
+        /// none. "Adds 3 to 7 Fire Damage" gives the name "Adds # to # Fire Damage" and the value
+        /// 3, so names and values always share indices.
         /// </summary>
         private void InitializeAttributes(ushort id)
         {
@@ -148,10 +147,7 @@ namespace _ValsaDex.Scripts.PassiveTree
                 }
                 else
                 {
-                    foreach (var value in values)
-                    {
-                        AttributeValue.Add(value);
-                    }
+                    AttributeValue.Add(values[0]);
                 }
 
                 AttributeName.Add(attributeValueString);
