@@ -136,6 +136,7 @@ namespace _ValsaDex.Scripts.PassiveTree
             0
         };
         private bool _pendingConfirmation;
+        private bool _isLoading;
         private SetupRunController _setupRunController;
         private List<int> _loadedTreeAllocation;
         private LevelController _levelController;
@@ -422,7 +423,7 @@ namespace _ValsaDex.Scripts.PassiveTree
             runModeButtons[mode].transform.GetChild(3).gameObject.SetActive(false);
             OnRunModeChanged?.Invoke(_runMode);
 
-            if (_runMode == RunMode.Random)
+            if (_runMode == RunMode.Random && !_isLoading)
             {
                 RandomChallengeStart();
             }
@@ -469,6 +470,7 @@ namespace _ValsaDex.Scripts.PassiveTree
             {
                 n.IsCleared = false;
                 n.IsAllocated = false;
+                _allocatedPassiveNodes.Remove(n);
             }
             
             // This runs after the unlock check, so every chosen class start ends up cleared and
@@ -1402,6 +1404,7 @@ namespace _ValsaDex.Scripts.PassiveTree
             var keptIds = new List<int>();
             do
             {
+                targetPathNodes = new List<PassiveNode>();
                 foreach (var id in _loadedTreeAllocation)
                 {
                     if (keptIds.Contains(id)) continue;
@@ -1491,7 +1494,9 @@ namespace _ValsaDex.Scripts.PassiveTree
                 }
             }
 
+            _isLoading = true;
             RunModeSelection(saveLoadManager.SavedState.passiveTreeState.currentMode);
+            _isLoading = false;
 
             // Saves with a build number below 7 get a fixed class list and lose their allocation,
             // so an old layout never loads into this tree.

@@ -154,17 +154,34 @@ namespace Game.Tests
         [Fact]
         public void RandomModeSpendsTheLevelPointsByItself()
         {
-            using var game = new Game();
-            var tree = game.Get<PassiveTreeUI>();
-            tree.RunModeSelection((int)RunMode.Random);
-            tree.PrepareRun();
-            for (var t = 0; t < 600 && !game.Logged("Global Level up!"); t += 5) game.Play(5);
+            string saveDir;
+            List<PassiveNodeUI> picked;
+            using (var game = new Game())
+            {
+                saveDir = game.SaveDir;
+                var tree = game.Get<PassiveTreeUI>();
+                tree.RunModeSelection((int)RunMode.Random);
+                tree.PrepareRun();
+                for (var t = 0; t < 600 && !game.Logged("Global Level up!"); t += 5) game.Play(5);
 
-            Assert.True(tree.LifeTimePoints > 0);
-            Assert.Equal(0, Points(tree));
-            var picked = tree.Nodes.Where(n => n.PassiveNode.IsAllocated && !n.PassiveNode.IsRootNode && n.PassiveNode.Id != 1).ToList();
-            Assert.NotEmpty(picked);
-            Assert.All(picked, n => Assert.Contains(n.PassiveNode.NeighborPassiveNodes.Values, l => l.Id == 1 || l.IsAllocated));
+                Assert.True(tree.LifeTimePoints > 0);
+                Assert.Equal(0, Points(tree));
+                picked = Picked(tree);
+                Assert.NotEmpty(picked);
+                Assert.All(picked, n => Assert.Contains(n.PassiveNode.NeighborPassiveNodes.Values, l => l.Id == 1 || l.IsAllocated));
+                game.Get<SaveLoadManager>().Save();
+            }
+
+            // the save loads the same picks and points, and picks nothing more
+            using (var again = new Game(saveDir))
+            {
+                var tree = again.Get<PassiveTreeUI>();
+                Assert.Equal(0, Points(tree));
+                Assert.Equal(picked.Select(n => n.PassiveNode.Id).Order(), Picked(tree).Select(n => n.PassiveNode.Id).Order());
+            }
+
+            static List<PassiveNodeUI> Picked(PassiveTreeUI tree) =>
+                tree.Nodes.Where(n => n.PassiveNode.IsAllocated && !n.PassiveNode.IsRootNode && n.PassiveNode.Id != 1).ToList();
         }
 
         [Fact]
