@@ -27,7 +27,7 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
                 // vector from insideUnitCircle stays zero.
                 AbilityAction.direction = Random.insideUnitCircle.normalized;
                 AbilityAction.MyTransform.rotation = RotateAction();
-                AbilityAction.destination = AbilityAction.direction * 5;
+                AbilityAction.destination = (Vector2)AbilityAction.MyTransform.position + (Vector2)AbilityAction.direction * 5;
             }
             
             private Quaternion RotateAction()
