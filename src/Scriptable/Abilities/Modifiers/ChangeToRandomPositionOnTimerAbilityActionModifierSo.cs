@@ -34,10 +34,10 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
                 // Reset to the full period instead of carrying the overshoot, so a 0.5 second
                 // timer drifts later by up to a frame each cycle.
                 _timerCooldown = _timer;
-                // A new unit heading in a random direction; destination is 5 units along it.
+                // A new unit heading in a random direction; destination is 5 units along it from the current position.
                 AbilityAction.direction = Random.insideUnitCircle.normalized;
                 AbilityAction.MyTransform.rotation = RotateAction();
-                AbilityAction.destination = AbilityAction.direction * 5;
+                AbilityAction.destination = (Vector2)AbilityAction.MyTransform.position + (Vector2)AbilityAction.direction * 5;
             }
             
             private Quaternion RotateAction()
