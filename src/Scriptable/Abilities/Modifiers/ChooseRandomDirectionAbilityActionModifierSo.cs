@@ -27,10 +27,10 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
                     // direction unit length, so every heading moves at the same speed.
                     AbilityAction.direction = Random.insideUnitCircle.normalized;
                     AbilityAction.MyTransform.rotation = RotateAction();
-                    // The destination is five units along the direction measured from the world
-                    // origin, not from the projectile. For example, direction (0.6,0.8) gives
-                    // (3,4).
-                    AbilityAction.destination = AbilityAction.direction * 5;
+                    // The destination is five units along the direction measured from the
+                    // projectile's current position. For example, direction (0.6,0.8) gives an
+                    // offset of (3,4).
+                    AbilityAction.destination = AbilityAction.MyTransform.position + AbilityAction.direction * 5;
                 }
             }
 
