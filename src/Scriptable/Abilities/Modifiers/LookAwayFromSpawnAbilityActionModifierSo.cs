@@ -19,9 +19,9 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities.Modifiers
 
             public override void Update()
             {
-                // The vector goes from the projectile toward its caster, and it is recalculated
+                // The vector goes from the caster toward its projectile, and it is recalculated
                 // every frame as either one moves.
-                AbilityAction.direction = (AbilityAction.UnitSelf.MyTransform.position - AbilityAction.MyTransform.position).normalized;
+                AbilityAction.direction = (AbilityAction.MyTransform.position - AbilityAction.UnitSelf.MyTransform.position).normalized;
                 AbilityAction.MyTransform.rotation = RotateAction();
             }
 
