@@ -196,11 +196,12 @@ namespace _ValsaDex.Scripts.Scriptable.Abilities
             }
             
             // Fires every queued shot at once without using the cooldown; _triggerAbilityCountToGo
-            // is not lowered here.
+            // is then emptied.
             for (int i = 0; i < _triggerAbilityCountToGo; i++)
             {
                 TriggerAbility(abilityManager.UnitSelf);
             }
+            _triggerAbilityCountToGo = 0;
         }
     }
 }
