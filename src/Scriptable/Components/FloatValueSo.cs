@@ -4,7 +4,7 @@ using UnityEngine;
 namespace _ValsaDex.Scripts.Scriptable.Components
 {
     [CreateAssetMenu(fileName = "FloatValueSo", menuName = "SOComponents/FloatValueSo", order = 0)]
-    public class FloatValueSo : ScriptableObject
+    public class FloatValueSo : ScriptableObject, ISerializationCallbackReceiver
     {
         [SerializeField] private float initialValue;
 
