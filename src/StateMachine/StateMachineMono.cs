@@ -98,6 +98,7 @@ namespace _ValsaDex.Scripts.StateMachine
         private void InitialStates()
         {
             _states = new();
+            if (_states.Count == 0) return;
             _currentState = _states[0];
             _currentState.OnEnter();
         }
