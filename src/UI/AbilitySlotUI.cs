@@ -73,8 +73,8 @@ namespace _ValsaDex.Scripts.UI
             // clickable.
             if (_abilityStatPerLevel == null)
             {
-                _icon.sprite = _abilitySo.Icon;
-                _icon.color = _abilitySo.Color;
+                _icon.sprite = _abilitySo is null ? null : _abilitySo.Icon;
+                _icon.color = _abilitySo is null ? Color.white : _abilitySo.Color;
                 _allowed = true;
                 _button.interactable = true;
                 
