@@ -42,7 +42,7 @@ namespace _ValsaDex.Scripts.UI
             // another object the loop stops; if it is this one the button is clicked.
             for (int i = selectedHistory.Length - 1; i >= 0; i--)
             {
-                if (selectedHistory[i] is not null &&
+                if (selectedHistory[i] != null &&
                     selectedHistory[i].activeSelf &&
                     selectedHistory[i].activeInHierarchy &&
                     selectedHistory[i].GetComponent<SelectableObject>() &&
