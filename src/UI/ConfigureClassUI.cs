@@ -141,7 +141,7 @@ namespace _ValsaDex.Scripts.UI
                 .AssignedAbilitiesList)
             {
                 // available abilities
-                if (_abilitySos.First(x => x.AbilityID == playerAssignedAbility.AbilityID) == null)
+                if (_abilitySos.FirstOrDefault(x => x.AbilityID == playerAssignedAbility.AbilityID) == null)
                 {
                     continue;
                 }
@@ -211,7 +211,7 @@ namespace _ValsaDex.Scripts.UI
                 {
                     if (player.UnitSo.RootNodeID == playerAssignedAbility.PlayerID)
                     {
-                        if (_abilitySos.First(x => x.AbilityID == playerAssignedAbility.AbilityID) == null)
+                        if (_abilitySos.FirstOrDefault(x => x.AbilityID == playerAssignedAbility.AbilityID) == null)
                         {
                             continue;
                         }
@@ -368,7 +368,7 @@ namespace _ValsaDex.Scripts.UI
                     if (player.UnitSo.RootNodeID == playerAssignedAbility.PlayerID)
                     {
                         // available abilities
-                        if (_abilitySos.First(x => x.AbilityID == playerAssignedAbility.AbilityID) == null)
+                        if (_abilitySos.FirstOrDefault(x => x.AbilityID == playerAssignedAbility.AbilityID) == null)
                         {
                             continue;
                         }
