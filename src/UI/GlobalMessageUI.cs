@@ -20,6 +20,12 @@ namespace _ValsaDex.Scripts.UI
         {
             AudioManager.Instance.PlaySound(SoundType.Tooltip, 0.05f);
             gameObject.SetActive(true);
+            StopCoroutine("DisableWindow");
+            if (_timedShowing != null)
+            {
+                StopCoroutine(_timedShowing);
+                _timedShowing = null;
+            }
             SetText(message);
             if (duration > 0)
             {

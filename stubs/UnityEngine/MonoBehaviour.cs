@@ -28,7 +28,14 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
         {
             var method = Engine.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new object[] { null }));
+            var coroutine = StartCoroutine((IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new object[] { null }));
+            if (coroutine != null) coroutine.methodName = methodName;
+            return coroutine;
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            foreach (var c in coroutines.FindAll(c => c.methodName == methodName)) StopCoroutine(c);
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -64,6 +71,7 @@ namespace UnityEngine
         private object _wait;
         private float _waitLeft;
         internal bool done;
+        internal string methodName;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
