@@ -41,17 +41,12 @@ namespace _ValsaDex.Scripts.UI
         }
 
         /// <summary>
-        /// Only item rewards produce tooltip text; every other reward type gets an empty string
-        /// even though the Init methods build tooltip text for them.
+        /// Returns the tooltip text built by whichever Init method was last called, for every
+        /// reward type.
         /// </summary>
         private string GetInfo()
         {
-            if (_reward.RewardType == AbilityStatManager.RewardType.Item)
-            {
-                return _toolTipInfo;
-            }
-
-            return "";
+            return _toolTipInfo;
         }
 
         /// <summary>
