@@ -196,8 +196,11 @@ namespace _ValsaDex.Scripts.UI
         {
             ManualInput = true;
             // _lastSelectableObject stays null until an object claims the selection, so navigating
-            // before that throws.
-            _lastSelectableObject.OnNavigateEvent(value);
+            // before that is not forwarded.
+            if (_lastSelectableObject != null)
+            {
+                _lastSelectableObject.OnNavigateEvent(value);
+            }
         }
 
         public void OnGoToMenu()
