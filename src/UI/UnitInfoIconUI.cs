@@ -159,6 +159,11 @@ namespace _ValsaDex.Scripts.UI
 
         private void Update()
         {
+            if (_ability == null)
+            {
+                return;
+            }
+
             if (!_hoverExit)
             {
                 // Hover takes priority over selection. No sound is played because this call
