@@ -21,6 +21,7 @@ namespace _ValsaDex.Scripts.UI
         public void UpdateInfo(Unlock unlock)
         {
             icon.enabled = true;
+            icon.gameObject.SetActive(true);
             icon.sprite = unlock.Icon;
             // A locked unlock is drawn in the same dark grey the buttons use for level zero.
             icon.color = unlock.Skip ? Color.white : (Color)new Color32(60,60,60, 255);
