@@ -66,6 +66,7 @@ namespace ValsaDexUI
             if (_inTree)
             {
                 _inTree = false;
+                _move = Vector2.zero;
                 _lastSelectedNode = null;
                 selected.SetActive(false);
                 EventSystem.current.SetSelectedGameObject(null);
@@ -193,7 +194,7 @@ namespace ValsaDexUI
                 }
             }
 
-            float scrollY = Mouse.current.scroll.ReadValue().y;
+            float scrollY = Mouse.current != null ? Mouse.current.scroll.ReadValue().y : 0f;
             if(scrollY == 0)
             {
                 return;
