@@ -1352,6 +1352,7 @@ namespace _ValsaDex.Scripts.Managers
         public void OnInventorySlotLeftClick(InventorySlotUI inventorySlotUI)
         {
             _lastInventorySlotUICraft = inventorySlotUI;
+            _lastEquipmentSlotUICraft = null;
             if (inventorySlotUI.GetItem() is EquipmentItem newItem)
             {
                 //move to the craft slot
@@ -1368,6 +1369,7 @@ namespace _ValsaDex.Scripts.Managers
         public void OnEquipmentSlotLeftClick(EquipmentSlotUI equipmentSlotUI)
         {
             _lastEquipmentSlotUICraft = equipmentSlotUI;
+            _lastInventorySlotUICraft = null;
             if (equipmentSlotUI.GetItem() is EquipmentItem newItem)
             {
                 _inventorySlots[currencySlots.Count].item = newItem;
