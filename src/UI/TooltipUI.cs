@@ -124,7 +124,7 @@ namespace _ValsaDex.Scripts.UI
             {
                 cursorPos = Touchscreen.current.position.ReadValue();
             }
-            else
+            else if (Mouse.current != null)
             {
                 cursorPos = Mouse.current.position.ReadValue();
             }
