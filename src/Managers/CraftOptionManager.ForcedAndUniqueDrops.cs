@@ -17,12 +17,12 @@ namespace _ValsaDex.Scripts.Managers
         /// GetBestStatUnlock, except that unique-tagged stats are counted here. Each step returns 0
         /// early once nothing is left.
         /// </summary>
-        private int GetMaxPossibleRolls(int i, EquipmentItem abilityItem, double startingGold)
+        private int GetMaxPossibleRolls(int i, EquipmentItem equipmentItem, double startingGold)
         {
             // A stat is a candidate when it shares at least one spawn weight entry with the item.
             var validStatValues = _jsonStatUnlocks
                 .Where(x => x.Json.spawnWeights
-                    .Any(y => abilityItem.spawnWeights
+                    .Any(y => equipmentItem.spawnWeights
                         .Contains(y))).ToList();
             
             
@@ -32,7 +32,7 @@ namespace _ValsaDex.Scripts.Managers
             }
 
             var validNonImplicitStatValues = validStatValues
-                .Where(x => abilityItem.implicitMods
+                .Where(x => equipmentItem.implicitMods
                     .All(y => y.jsonStatReferenceId != x.Json.statDefId)).ToList();
             
             if (validNonImplicitStatValues.Count == 0)
@@ -43,7 +43,7 @@ namespace _ValsaDex.Scripts.Managers
             // Removes stats the item already has in any slot, so the same stat never appears twice
             // on one item.
             var validNonDuplicateStatValues = validNonImplicitStatValues
-                .Where(x => abilityItem.allStats
+                .Where(x => equipmentItem.allStats
                     .All(y => y.jsonStatReferenceId != x.Json.statDefId)).ToList();
 
             if (validNonDuplicateStatValues.Count == 0)
@@ -52,7 +52,7 @@ namespace _ValsaDex.Scripts.Managers
             }
             
             var validToShowStatValues = validNonDuplicateStatValues
-                .Where(x => x.CanShow(abilityItem.rarity)).ToList();
+                .Where(x => x.CanShow(equipmentItem.rarity)).ToList();
 
             if (validToShowStatValues.Count == 0)
             {
@@ -254,11 +254,11 @@ namespace _ValsaDex.Scripts.Managers
         /// EquipmentItem overload, with the same filter order and the same empty result as the
         /// AbilityItem version.
         /// </summary>
-        private JsonStatValue GetBestStatUnlock(int i, EquipmentItem abilityItem, double startingGold, string statTag = "ignore")
+        private JsonStatValue GetBestStatUnlock(int i, EquipmentItem equipmentItem, double startingGold, string statTag = "ignore")
         {
             var validStatValues = _jsonStatUnlocks
                 .Where(x => x.Json.spawnWeights
-                    .Any(y => abilityItem.spawnWeights
+                    .Any(y => equipmentItem.spawnWeights
                         .Contains(y))).ToList();
             
             
@@ -268,7 +268,7 @@ namespace _ValsaDex.Scripts.Managers
             }
             
             var validNonImplicitStatValues = validStatValues
-                .Where(x => abilityItem.implicitMods
+                .Where(x => equipmentItem.implicitMods
                     .All(y => y.jsonStatReferenceId != x.Json.statDefId)).ToList();
             
             if (validNonImplicitStatValues.Count == 0)
@@ -277,7 +277,7 @@ namespace _ValsaDex.Scripts.Managers
             }
             
             var validNonDuplicateStatValues = validNonImplicitStatValues
-                .Where(x => abilityItem.allStats
+                .Where(x => equipmentItem.allStats
                     .All(y => y.jsonStatReferenceId != x.Json.statDefId)).ToList();
 
             if (validNonDuplicateStatValues.Count == 0)
@@ -286,7 +286,7 @@ namespace _ValsaDex.Scripts.Managers
             }
             
             var validToShowStatValues = validNonDuplicateStatValues
-                .Where(x => x.CanShow(abilityItem.rarity)).ToList();
+                .Where(x => x.CanShow(equipmentItem.rarity)).ToList();
 
             if (validToShowStatValues.Count == 0)
             {
@@ -322,7 +322,7 @@ namespace _ValsaDex.Scripts.Managers
                     {
                         jsonStatReferenceId = selectedStatValue.Json.statDefId,
                         jsonRuntimeStatReference = selectedStatValue.Json,
-                        rolledValue = selectedStatValue.GetRandomNonZeroValue(i, abilityItem.rarity),
+                        rolledValue = selectedStatValue.GetRandomNonZeroValue(i, equipmentItem.rarity),
                         modIndex = i
                     };
                 }
@@ -335,7 +335,7 @@ namespace _ValsaDex.Scripts.Managers
                 {
                     jsonStatReferenceId = selectedStatValue.Json.statDefId,
                     jsonRuntimeStatReference = selectedStatValue.Json,
-                    rolledValue = selectedStatValue.GetRandomNonZeroValue(i, abilityItem.rarity),
+                    rolledValue = selectedStatValue.GetRandomNonZeroValue(i, equipmentItem.rarity),
                     modIndex = i
                 };
             }

@@ -666,10 +666,10 @@ namespace _ValsaDex.Scripts.Managers
             return jsonStat.CostToBuy <= _gameStateSo.Gold;
         }
 
-        public bool CanBePurchased(JsonItemUnlock jsonStat)
+        public bool CanBePurchased(JsonItemUnlock itemUnlock)
         {
             CheckGoldIssues();
-            return jsonStat.CostToBuy <= _gameStateSo.Gold;
+            return itemUnlock.CostToBuy <= _gameStateSo.Gold;
         }
 
         /// <summary>
@@ -685,10 +685,10 @@ namespace _ValsaDex.Scripts.Managers
             return jsonStatRuntime.CostToBuy <= _gameStateSo.Gold && jsonStatRuntime.NextMinLevelToBuy() <= _gameStateSo.LevelCurrent;
         }
 
-        public bool CanBePurchased(JsonAbilityUnlock jsonStatRuntime)
+        public bool CanBePurchased(JsonAbilityUnlock abilityUnlock)
         {
             CheckGoldIssues();
-            return jsonStatRuntime.CostToBuy <= _gameStateSo.Gold;
+            return abilityUnlock.CostToBuy <= _gameStateSo.Gold;
         }
     }
 }

@@ -54,17 +54,17 @@ namespace _ValsaDex.Scripts.Managers
             OnGoldChanged();
         }
 
-        public void RewardThisAbility(string abilitySo)
+        public void RewardThisAbility(string abilityId)
         {
             // First throws if no unlock matches the given ID.
-            var jsonAbilityUnlock = _jsonAbilityUnlocks.First(x => x.Json.AbilityID == abilitySo);
+            var jsonAbilityUnlock = _jsonAbilityUnlocks.First(x => x.Json.AbilityID == abilityId);
             AbilityItem item = new AbilityItem(jsonAbilityUnlock.Json, Rarity.Common, 1,
                 jsonAbilityUnlock.GenerateImplicitJsonStats());
             // The reward's gold cost is set to the unlock's CostToBuy, unlike dropped items, whose
             // cost builds up from slots and stats.
             item.AddToGoldCost(jsonAbilityUnlock.CostToBuy);
             //[NOTE] If it's shockwave, it goes to allies!
-            if (abilitySo == "shockwave")
+            if (abilityId == "shockwave")
             {
                 // "shockwave" goes to the fourth player unit's Ability2 slot, not the first empty
                 // slot. This requires at least four entries in _playerUnits.

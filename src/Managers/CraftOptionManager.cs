@@ -452,14 +452,14 @@ namespace _ValsaDex.Scripts.Managers
             }, null, false);
         }
 
-        private void PromptBuySlot(AbilityItem equipmentItem, int allModIndex)
+        private void PromptBuySlot(AbilityItem abilityItem, int allModIndex)
         {
             var cost = _itemStatTypeSlotBonus.First(x => x.slotIndex == allModIndex).Cost;
             var confirmMsg = "Confirm if you want to purchase the item stat slot\n";
             confirmMsg += "Gold: " + cost.ToString("n0");
             ConfirmationWindowUI.Instance.Show(confirmMsg, () =>
             {
-                ConfirmedAbilityStatSlotUnlock(equipmentItem, allModIndex, (float)cost);
+                ConfirmedAbilityStatSlotUnlock(abilityItem, allModIndex, (float)cost);
             }, null, false);
         }
 
@@ -488,7 +488,7 @@ namespace _ValsaDex.Scripts.Managers
             _lastSelectedStatSlotUI.UpdateItemStateSlotLock();
         }
 
-        private void ConfirmedAbilityStatSlotUnlock(AbilityItem equipmentItem, int allModIndex, float cost)
+        private void ConfirmedAbilityStatSlotUnlock(AbilityItem abilityItem, int allModIndex, float cost)
         {
             CheckGoldIssues();
             if (_gameStateSo.Gold < cost)
@@ -498,8 +498,8 @@ namespace _ValsaDex.Scripts.Managers
             }
         
             _gameStateSo.ModifyGold(-cost);
-            equipmentItem.AddToGoldCost(cost);
-            equipmentItem.allSlotsLocked[allModIndex] = true;
+            abilityItem.AddToGoldCost(cost);
+            abilityItem.allSlotsLocked[allModIndex] = true;
 
             _lastSelectedStatSlotUI.UpdateItemStateSlotLock();
         }

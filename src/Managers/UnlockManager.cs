@@ -805,16 +805,16 @@ namespace _ValsaDex.Scripts.Managers
         /// The craft manager is told only when a message is shown, and the menu buttons are
         /// refreshed after every call.
         /// </summary>
-        public void RewardThisAbility(string abilitySo, bool message = false)
+        public void RewardThisAbility(string abilityId, bool message = false)
         {
-            AbilitiesRewarded.Add(abilitySo);
+            AbilitiesRewarded.Add(abilityId);
             if (_steamHelper != null) _steamHelper.CheckAchievements();
             if (message)
             {
-                _craftOptionManager.RewardThisAbility(abilitySo);
+                _craftOptionManager.RewardThisAbility(abilityId);
                 var title = "";
                 title += "New Ability Unlocked!\n";
-                title += GetAbilityName(abilitySo);
+                title += GetAbilityName(abilityId);
                 title += "\nGo to the Ability Menu in the class Menu to craft it and equip it";
                 InformationWindowUI.Instance.Show(title);
             }
