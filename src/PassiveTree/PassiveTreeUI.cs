@@ -430,14 +430,14 @@ namespace _ValsaDex.Scripts.PassiveTree
         }
 
         /// <summary>
-        /// Class value 6 is used here as "no class". The start button is enabled only when at least
+        /// StartingClasses.None means "no class" here. The start button is enabled only when at least
         /// one real class is picked, and the first real class becomes startingClass.
         /// </summary>
         public void ClassSelection(List<int> selectedClasses)
         {
-            startRunButton.interactable = selectedClasses.Any(x => x != 6);
+            startRunButton.interactable = selectedClasses.Any(x => x != (int)StartingClasses.None);
             if (!startRunButton.interactable) return;
-            startingClass = (StartingClasses)selectedClasses.First(x => x != 6);
+            startingClass = (StartingClasses)selectedClasses.First(x => x != (int)StartingClasses.None);
             
             _runSetupClasses.Clear();
             for (var i = 0; i < selectedClasses.Count; i++)
@@ -1396,7 +1396,6 @@ namespace _ValsaDex.Scripts.PassiveTree
             CleanTree();
             if(treeLoad.Count == 0) return;
             _loadedTreeAllocation = treeLoad;
-            _ = treeLoad.Count;
             var targetPathNodes = new List<PassiveNode>();
             
 
