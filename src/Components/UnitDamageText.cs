@@ -9,20 +9,20 @@ namespace _ValsaDex.Scripts.Components
 
         [SerializeField] private Animator animator;
 
-        private float baseFontSize;
-        private bool baseFontSizeSet;
+        private float _baseFontSize;
+        private bool _baseFontSizeSet;
 
         public void Init(string textToDisplay, Color color, float size = 1)
         {
             text.text = textToDisplay;
             text.color = color;
             // Scales the original font size, so repeated Init calls do not compound.
-            if (!baseFontSizeSet)
+            if (!_baseFontSizeSet)
             {
-                baseFontSize = text.fontSize;
-                baseFontSizeSet = true;
+                _baseFontSize = text.fontSize;
+                _baseFontSizeSet = true;
             }
-            text.fontSize = baseFontSize * size;
+            text.fontSize = _baseFontSize * size;
             animator.Play("DamageText");
         }
 
