@@ -242,6 +242,7 @@ namespace _ValsaDex.Scripts.Components
                     // mana, and the rest hits life right away, even when the shield absorbs the
                     // non-chaos part.
                     double amountChaos = damage.GetFinalValueChaosOnly(_unitSelf) * (1 + _currentShockEffect);
+                    double chaosHit = amountChaos;
 
                     if (amountChaos > 0)
                     {
@@ -290,10 +291,10 @@ namespace _ValsaDex.Scripts.Components
                     // Spill-over: the old shield value offsets the negative amount. For example,
                     // -150 against a shield of 100 leaves -50 for life.
                     amount += oldValue;
-                    // amountChaos is positive and was already applied to life above, so adding it
-                    // shrinks the remaining loss further. The leftover is computed from the
-                    // original amount, not from the ES-only figure.
-                    amount += amountChaos;
+                    // The whole chaos part was already taken by mana and life above, so it is taken
+                    // off the remaining loss. The leftover is computed from the original amount,
+                    // not from the ES-only figure.
+                    amount += chaosHit;
                 }
                 else
                 {

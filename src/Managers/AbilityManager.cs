@@ -209,10 +209,6 @@ namespace _ValsaDex.Scripts.Managers
                 return false;
             }
 
-            // The global gap is reset here, before the cost check. An ability that cannot afford
-            // its cost still blocks every other ability for 0.15 s.
-            _cooldownBetweenAbilities = 0.15f;
-
             //You have Blood Magic!
             var cost = ability.GetManaCost();
             // With a non-zero Blood Magic stat, the cost is taken from life and mana is not
@@ -222,6 +218,7 @@ namespace _ValsaDex.Scripts.Managers
                 if (UnitSelf.Damageable.HasEnoughLife(cost))
                 {
                     UnitSelf.Damageable.ModifyLifeSimple(-cost);
+                    _cooldownBetweenAbilities = 0.15f;
                     return true;
                 }
                 return false;
@@ -239,6 +236,9 @@ namespace _ValsaDex.Scripts.Managers
             {
                 _unitManaSo.RuntimeCurrentValue = _mana.currentValue;
             }
+            // The global gap starts only with a paid cast, so an ability that cannot afford its
+            // cost does not hold back the others.
+            _cooldownBetweenAbilities = 0.15f;
             return true;
 
         }
@@ -281,11 +281,13 @@ namespace _ValsaDex.Scripts.Managers
                {
                    _hasAbilities = Show = UnitSelf.UnitSo.AbilitySo.Count > 0;
 
-                   // This indexes [0] even when the count check above is 0, so a boss with an
-                   // empty AbilitySo list throws here.
-                   var abilityItem = new AbilityItem(UnitSelf.UnitSo.AbilitySo[0], Rarity.Common, 1, new List<JsonStatValue>(), false);
+                   // A boss with an empty AbilitySo list gets no ability.
+                   if (_hasAbilities)
+                   {
+                       var abilityItem = new AbilityItem(UnitSelf.UnitSo.AbilitySo[0], Rarity.Common, 1, new List<JsonStatValue>(), false);
 
-                   AddItem(Item.ItemSlot.Ability1, abilityItem);
+                       AddItem(Item.ItemSlot.Ability1, abilityItem);
+                   }
                }
             }
             

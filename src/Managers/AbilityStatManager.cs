@@ -993,7 +993,7 @@ namespace _ValsaDex.Scripts.Managers
         }
         
         /// <summary>
-        /// Rerolled level offers are drawn with the "utility" tag. The reroll costs 5% of max run
+        /// Rerolled level offers are drawn with the "resource" tag, as level offers are. The reroll costs 5% of max run
         /// experience and replaces the offer in place.
         /// </summary>
         public void ReRollLevel(RewardSlotUI resultsArray, RewardResults[] rewardResultsArray)
@@ -1005,7 +1005,7 @@ namespace _ValsaDex.Scripts.Managers
                 return;
             }
             
-            var resultsWhitelist = GetJsonStatRuntime("utility", rewardResultsArray[0].WorldId);
+            var resultsWhitelist = GetJsonStatRuntime("resource", rewardResultsArray[0].WorldId);
             if (resultsWhitelist == null) return;
             gameStateSo.ExperienceCurrentPerRun -= gameStateSo.ExperienceMaxPerRun * 0.05f;
             var results = new RewardResults[3];

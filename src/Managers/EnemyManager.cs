@@ -540,8 +540,8 @@ namespace _ValsaDex.Scripts.Managers
 				}
 
 				// An event boss also drops items and a consumable. Its tier is WorldId +
-				// _activeEventCount, the counter value it was spawned with.
-				if (enemyUnit.isEventBoss && _bossEventAlive)
+				// _activeEventCount, the counter value the latest event boss was spawned with.
+				if (enemyUnit.isEventBoss)
 				{
 					GlobalMessageManager.Instance.Show("Event Boss defeated!");
 					_gameStateSo.Gold += goldAmount;

@@ -257,6 +257,58 @@ namespace Game.Tests
             Assert.InRange(Array.IndexOf(frames, unit.Visualisation.SpriteRenderer.sprite), 1, 2);
         }
 
+        [Fact]
+        public void MindOverMatterPaysItsShareOfAHitPastTheShield()
+        {
+            using var game = new Game();
+            var (player, enemy) = StartRun(game, RunMode.Classic);
+            Set(enemy, "Critical Strike Chance", 0);
+            Set(enemy, "Physical Damage", 100);
+            Set(enemy, "Chaos Damage", 100);
+            Set(player, "Mana", 1e5f);
+            Set(player, "Mind Over Matter Stat", 50);
+            Set(player, "Energy Shield", 10);
+            player.StatController.StatsDict["Mana"].ResetCurrentValue();
+            player.StatController.StatsDict["Energy Shield"].ResetCurrentValue();
+            var life = player.StatController.StatsDict["Life"];
+            var before = life.currentValue;
+
+            // The shield takes 10; mana pays half of the rest, of the chaos part and the other part alike.
+            var hit = Touch(enemy, player);
+            Assert.Equal(200, hit, 3);
+            Assert.Equal((hit - 10) / 2, before - life.currentValue, 3);
+        }
+
+        [Fact]
+        public void EachEventBossKilledPaysItsBonusAndABossMayHaveNoAbility()
+        {
+            using var game = new Game();
+            var (player, enemy) = StartRun(game, RunMode.Classic);
+            var enemies = game.Manager.EnemyManager;
+            // Past the time limit one comes every 3 seconds, so two can be alive at once.
+            enemies.SpawnEventBoss(1);
+            enemies.SpawnEventBoss(2);
+            var bosses = enemies.EnemyUnits.Where(u => u.isEventBoss && !u.skip).ToArray();
+            Assert.Equal(2, bosses.Length);
+            Set(player, "Physical Damage", 1e9f);
+            foreach (var boss in bosses) Hit(boss, Snapshots(player, 1)[0]);
+            game.Play(5);
+            Assert.Equal(2, game.Log.Count(l => l.Contains("Event Boss defeated!")));
+
+            var unitSo = enemy.UnitSo;
+            var abilities = unitSo.AbilitySo;
+            Serialized.Set(unitSo, "AbilitySo", new List<AbilitySo>());
+            try
+            {
+                enemy.ReviveEnemy(unitSo, 1, true, 1);
+            }
+            finally
+            {
+                Serialized.Set(unitSo, "AbilitySo", abilities);
+            }
+            Assert.Empty(enemy.AbilityManager.Abilities);
+        }
+
         /// <summary>Starts a run from the menu; returns the party's first unit and an enemy of the run's pool.</summary>
         private static (UnitComponentManager player, UnitComponentManager enemy) StartRun(Game game, RunMode mode)
         {

@@ -124,8 +124,18 @@ namespace Game.Tests
             ConfirmationWindowUI.Instance.Confirm();
             game.Play(1);
             Assert.True(game.Manager.InMenu);
-            tree.PrepareRun();
-            game.Play(3);
+            // The first slot's ability costs more mana than the unit has: it holds back no other.
+            var sweep = state.AbilitySos.First(a => a.AbilityID == "sweep").AbilityInfo;
+            sweep.mana_cost = 1e9f;
+            try
+            {
+                tree.PrepareRun();
+                game.Play(3);
+            }
+            finally
+            {
+                sweep.mana_cost = 0;
+            }
             var shuriken = warrior.AbilityManager.Abilities.Single(a => a.AbilitySo.AbilityID == "shuriken");
             Assert.Contains(shuriken.AbilityActionGameObjects, a => a.gameObject.activeSelf);
         }
@@ -249,6 +259,13 @@ namespace Game.Tests
             var nextOffer = Shown("Kill");
             Assert.NotNull(nextOffer);
             Assert.NotSame(killOffer, nextOffer);
+
+            // a level offer rerolled is drawn from the level offers' own pool
+            rewards.RewardLevelUpPerRun(RunMode.Classic, 1);
+            Serialized.Get<RewardSlotUI>(rewards, "rewardSlotUISpawnedLevel").ReRoll();
+            ConfirmationWindowUI.Instance.Confirm();
+            Assert.Equal(exp - state.ExperienceMaxPerRun * 0.15f, state.ExperienceCurrentPerRun, 3);
+            Assert.All(Shown("Level"), r => Assert.Contains("resource", r.Mod.jsonRuntimeStatReference.Json.tags));
         }
 
         [Fact]
