@@ -174,8 +174,8 @@ namespace _ValsaDex.Scripts.UI
 
             if (_selected)
             {
-                // This is re-shown every frame with a 2 s timeout, so the tooltip lingers briefly
-                // after selection moves away. Each call starts another timer.
+                // This is re-shown every frame with a 2 s timeout. Losing the selection counts as
+                // an exit, which clears the flag and hides the tooltip.
                 TooltipUI.Instance?.ShowSelected(GetInfo(), transform.position, gameObject, 2.0f, true);
             }
         }
