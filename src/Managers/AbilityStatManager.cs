@@ -993,8 +993,8 @@ namespace _ValsaDex.Scripts.Managers
         }
         
         /// <summary>
-        /// Rerolled level offers are drawn with the "resource" tag, as level offers are. The reroll costs 5% of max run
-        /// experience and replaces the offer in place.
+        /// Rerolled level offers are drawn with the "resource" tag, as level offers are. The
+        /// reroll costs 5% of max run experience and replaces the offer in place.
         /// </summary>
         public void ReRollLevel(RewardSlotUI resultsArray, RewardResults[] rewardResultsArray)
         {
